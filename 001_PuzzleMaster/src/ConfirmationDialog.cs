@@ -227,7 +227,7 @@ namespace PuzzleMaster
             // With two buttons the highlight starts on "No" (index 1). With only OK shown it
             // starts on index 0, the single button.
             this.currentIcon = showNo ? 1 : 0;
-            result = ConfirmationResult.NotSelected;
+            result = ConfirmationResult.Unknown;
             this.yesRect = ButtonHelper.IconRect((int)ButtonHelper.iconNames.checkmark);
         }
 

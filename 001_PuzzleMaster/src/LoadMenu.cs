@@ -19,14 +19,14 @@ namespace PuzzleMaster
 	{
 		// Menu icons.  All of the icons come from the content project.
 		List<Photo> icons = new List<Photo>( new Photo[] {
-			new Photo("textures/mainmenu", null, Photo.Format.Content),
-			new Photo("textures/delete", null, Photo.Format.Content),
+			new Photo("textures/mainmenu", null, Photo.Format.xnb),
+			new Photo("textures/delete", null, Photo.Format.xnb),
 			null,
 			null,
 			null,
 			null,
 			null,
-			new Photo("textures/play", null, Photo.Format.Content),
+			new Photo("textures/play", null, Photo.Format.xnb),
 		});
 
 		/// <summary>
@@ -112,7 +112,7 @@ namespace PuzzleMaster
 					{
 						try
 						{
-							photo.LoadScreenshot(path, Photo.Format.Jpeg);
+							photo.LoadScreenshot(path, Photo.Format.jpeg);
 						}
 						catch
 						{

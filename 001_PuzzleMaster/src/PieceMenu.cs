@@ -17,14 +17,14 @@ namespace PuzzleMaster
 	{
 		// Menu icons.  All of the icons come from the content project.
 		List<Photo> icons = new List<Photo>( new Photo[] {
-			new Photo("textures/picture", null, Photo.Format.Content),
+			new Photo("textures/picture", null, Photo.Format.xnb),
 			null,
 			null,
 			null,
 			null,
 			null,
 			null,
-			new Photo("textures/play", null, Photo.Format.Content),
+			new Photo("textures/play", null, Photo.Format.xnb),
 		});
 		
 		/// <summary>
@@ -79,7 +79,7 @@ namespace PuzzleMaster
 		{
 			photos.Clear();
 			
-			Photo.Format format = Photo.Format.Content;
+			Photo.Format format = Photo.Format.xnb;
 			
 			// Landscape or square pictures, or no picture at all, get column-first layouts;
 			// portrait pictures get the transposed ones.

@@ -21,7 +21,7 @@ namespace PuzzleMaster
             {
                 FairyEngine.MultiLogger.Instance.LogMessage(
                     new FairyEngine.LogMessage(
-                        FairyEngine.LogLevel.ERROR, e.Message));
+                        FairyEngine.LogLevel.Error, e.Message));
 
                 string stackTrace = e.StackTrace;
 
@@ -32,7 +32,7 @@ namespace PuzzleMaster
                 {
                     FairyEngine.MultiLogger.Instance.LogMessage(
                         new FairyEngine.LogMessage(
-                            FairyEngine.LogLevel.DEBUG, line));
+                            FairyEngine.LogLevel.Stack, line));
                 }
 
                 throw;

@@ -97,7 +97,8 @@ namespace PuzzleMaster
         {
             Renderer.Instance.LoadDefaultEffects(Content);
             gameScreenManager.LoadContent(Content);
-            gameScreenManager.Select("MainMenu", null);
+            // Comes back to where the last run ended, or to the main menu when nothing was saved.
+            gameScreenManager.LoadState();
 
             SoundPlayer.Instance.PlayFirstSong(Content, false);
         }
@@ -130,8 +131,8 @@ namespace PuzzleMaster
             gameScreenManager.Update(deltaTime, kbState, padState, touchState);
 
             // Back exits the whole game after screens have handled input, so any screen that maps
-            // Back to its own action also ends the app.
-            if (padState.Buttons.Back == ButtonState.Pressed)
+            // Back to its own action also ends the app. A confirmed Quit asks for the same.
+            if (padState.Buttons.Back == ButtonState.Pressed || gameScreenManager.ExitRequested)
             {
                 Exit();
             }
@@ -147,6 +148,8 @@ namespace PuzzleMaster
 
         protected override void OnExiting(object sender, EventArgs args)
         {
+            // The state is saved so that the next start comes back to it.
+            gameScreenManager.SaveState();
             base.OnExiting(sender, args);
         }
     }

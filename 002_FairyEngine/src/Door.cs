@@ -157,7 +157,7 @@ namespace FairyEngine
 
             door.Name = Path.GetFileName(doorFile);
 
-            string path = "Content\\" + doorFile;
+            string path = Path.Combine("Content", doorFile);
             door.ReadXml(path);
         }
 

@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+
 namespace FairyEngine
 {
     /// <summary>
@@ -12,6 +15,9 @@ namespace FairyEngine
         /// <param name="subject">The subject.</param>
         public static void ComposeEmail(string to, string subject)
         {
+            // The desktop hands a mailto: link to the user's mail program.
+            string link = "mailto:" + to + "?subject=" + Uri.EscapeDataString(subject);
+            Process.Start(new ProcessStartInfo(link) { UseShellExecute = true });
         }
     }
 }

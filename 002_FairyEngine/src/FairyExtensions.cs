@@ -113,5 +113,24 @@ namespace FairyEngine
         {
             return float.Parse(xmlString, CultureInfo.InvariantCulture.NumberFormat);
         }
+
+        /// <summary>
+        /// The text of the number being drawn, kept so that drawing makes no garbage.
+        /// </summary>
+        private static readonly System.Text.StringBuilder numberText = new System.Text.StringBuilder(16);
+
+        /// <summary>
+        /// Draws an integer number.
+        /// </summary>
+        /// <param name="spriteBatch">The sprite batch.</param>
+        /// <param name="font">The font.</param>
+        /// <param name="number">The number.</param>
+        /// <param name="position">The position.</param>
+        /// <param name="color">The color.</param>
+        public static void DrawInt32(this SpriteBatch spriteBatch, SpriteFont font, int number, Vector2 position, Color color)
+        {
+            numberText.Length = 0;
+            spriteBatch.DrawString(font, numberText.AppendNumber(number), position, color);
+        }
     }
 }

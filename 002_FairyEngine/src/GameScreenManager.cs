@@ -69,11 +69,20 @@ namespace FairyEngine
     }
 
     /// <summary>
+    /// Select the active screen, with no arguments (null)
+    /// </summary>
+    /// <param name="name">Screen Name</param>
+    public IGameScreen Select(string name)
+    {
+      return Select(name, null);
+    }
+
+    /// <summary>
     /// Select the active screen
     /// </summary>
     /// <param name="name">Screen Name</param>
     /// <param name="args">Optional arguments to pass to the screen</param>
-    public IGameScreen Select(string name, object[] args)
+    public IGameScreen Select(string name, params object[] args)
     {
       if (gameScreens == null)
         return null;
@@ -171,7 +180,7 @@ namespace FairyEngine
     }
 
     public void RequestConfirmation(string [] text1 , Photo picture, string [] text2, 
-      ConfirmationCallback confirmedCallback, ConfirmationCallback cancelledCallback, object[] userParams)
+      ConfirmationCallback confirmedCallback, ConfirmationCallback cancelledCallback = null, object[] userParams = null)
     {
       if (ConfirmationDlg == null)
       {

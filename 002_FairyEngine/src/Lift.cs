@@ -364,7 +364,7 @@ namespace FairyEngine
             lift.Name = Path.GetFileName(liftFile);
             // Content paths are relative to the "Content" folder; the file is read as a scene
             // description.
-            lift.ReadXml("Content\\" + liftFile);
+            lift.ReadXml(Path.Combine("Content", liftFile));
             // Any of these three lookups returns null if the loaded scene lacks that named child.
             trigger = lift.FindChild("trigger", true) as TriggerBox;
             liftWalls[0] = lift.FindChild("leftwall", true);

@@ -79,9 +79,9 @@ namespace FairyEngine
 
         private void LoadScene()
         {
-            // The path is relative to Content with a backslash separator. The name is reset
+            // The path is relative to the Content folder. The name is reset
             // afterwards because reading may overwrite it.
-            scene.ReadXml("Content\\" + filename);
+            scene.ReadXml(System.IO.Path.Combine("Content", filename));
             scene.Name = "auto-generated instance";
         }
     }

@@ -18,7 +18,17 @@ namespace FairyEngine
         {
             xnb,
             jpeg,
-            png
+            png,
+            // The editions' names for these ways, by what the pictures are: icons and menu art
+            // come through the content pipeline, photos and thumbnails as raw .jpg files.
+            NoModify = xnb,
+            Icon = xnb,
+            Stretch = xnb,
+            FixedSizeFromFile = xnb,
+            Thumbnail = jpeg,
+            Image = jpeg,
+            External = jpeg,
+            FixedSizeFromStorage = jpeg
         }
 
         /// <summary>
@@ -59,6 +69,17 @@ namespace FairyEngine
             this.format = format;
             // -π/2 is the starting phase of the scale animation.
             this.ScalePhase = -MathHelper.PiOver2;
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Photo" /> class, loaded through the
+        /// content pipeline.
+        /// </summary>
+        /// <param name="filename">The filename.</param>
+        /// <param name="title">The title.</param>
+        public Photo(string filename, string title)
+            : this(filename, title, Format.xnb)
+        {
         }
 
         /// <summary>

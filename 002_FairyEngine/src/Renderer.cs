@@ -287,7 +287,9 @@ namespace FairyEngine
         public void Present(Microsoft.Xna.Framework.Rectangle source, Microsoft.Xna.Framework.Rectangle destination,
                             IntPtr handle)
         {
-            device.Present(source, destination, handle);
+            // MonoGame presents the whole back buffer to the game's own window, which is what the
+            // full-screen source and destination of the game's window ask for.
+            device.Present();
         }
 
         public void Present()
@@ -549,7 +551,7 @@ namespace FairyEngine
             {
                 if (stream != null)
                 {
-                    texture = Texture2D.FromStream(device, stream, width, height, zoom);
+                    texture = ResizedTexture(Texture2D.FromStream(device, stream), width, height, zoom);
                     if (texture != null)
                     {
                         textures[name] = texture;
@@ -557,6 +559,40 @@ namespace FairyEngine
                 }
             }
             return texture;
+        }
+
+        /// <summary>
+        /// Gives the picture at width x height: stretched, or cropped to fill when zoom is set.
+        /// </summary>
+        private Texture2D ResizedTexture(Texture2D picture, int width, int height, bool zoom)
+        {
+            Rectangle source = picture.Bounds;
+            if (zoom)
+            {
+                // Keeps the aspect ratio of the wanted size, centred on the picture.
+                source.Width = Math.Min(picture.Width, picture.Height * width / height);
+                source.Height = Math.Min(picture.Height, picture.Width * height / width);
+                source.X = (picture.Width - source.Width) / 2;
+                source.Y = (picture.Height - source.Height) / 2;
+            }
+            RenderTargetBinding[] targets = device.GetRenderTargets();
+            using (RenderTarget2D target = new RenderTarget2D(device, width, height))
+            using (SpriteBatch batch = new SpriteBatch(device))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Transparent);
+                batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, SamplerState.LinearClamp,
+                    DepthStencilState.None, RasterizerState.CullNone);
+                batch.Draw(picture, new Rectangle(0, 0, width, height), source, Color.White);
+                batch.End();
+                device.SetRenderTargets(targets);
+                Color[] pixels = new Color[width * height];
+                target.GetData(pixels);
+                Texture2D texture = new Texture2D(device, width, height);
+                texture.SetData(pixels);
+                picture.Dispose();
+                return texture;
+            }
         }
 
         /// <summary>

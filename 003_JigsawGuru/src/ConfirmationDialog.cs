@@ -110,7 +110,7 @@ namespace JigsawGuru
             // With only an OK button there is just icon 0; with a choice, No (icon 1) starts
             // highlighted so a stray confirm cancels.
             currentIcon = showNo ? 1 : 0; // Choose No by default when there's a choice.
-            result = ConfirmationResult.NoResponse;
+            result = ConfirmationResult.Unknown;
 
             // This used for positioning.
             yesRect = ButtonHelper.IconRect(0);

@@ -16,7 +16,7 @@ namespace JigsawGuru
 	{
 		// ---------- constants ----------
 
-		const Photo.Format iconFormat = Photo.Format.Object;
+		const Photo.Format iconFormat = Photo.Format.xnb;
 
 		// ---------- variables ----------
 

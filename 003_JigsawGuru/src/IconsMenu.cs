@@ -21,6 +21,8 @@ namespace JigsawGuru
     public abstract class IconsMenu : GameScreen, IGameScreen
     {
         private const float defaultDeviceWidth = 800;
+        private const string screenName = "screen";
+        private const string nameName = "name";
 
         private SpriteBatch spriteBatch;
         private Rectangle backgroundRect;
@@ -43,6 +45,17 @@ namespace JigsawGuru
 
         protected abstract string BackgroundImageFile { get; }
         protected abstract string BackgroundImageExtension { get; }
+
+        /// <summary>
+        /// The titles drawn over the icons, the small one below the big one; none when null.
+        /// </summary>
+        protected virtual string BigTitle { get { return null; } }
+        protected virtual string SmallTitle { get { return null; } }
+
+        /// <summary>
+        /// Gets the top of the titles, as a fraction of the screen height.
+        /// </summary>
+        protected virtual float TitlePositionY { get { return 0f; } }
 
         protected abstract void ClickIcon(int icon);
         protected abstract bool IsIconVisible(int icon);
@@ -219,6 +232,7 @@ namespace JigsawGuru
             }            
 
             DrawIcons();
+            DrawTitles();
 
             spriteBatch.End();
 
@@ -260,6 +274,20 @@ namespace JigsawGuru
 
         public override void LoadState(XElement xmlNode)
         {
+        }
+
+        private void DrawTitles()
+        {
+            float y = TitlePositionY;
+            foreach (string title in new string[] { BigTitle, SmallTitle })
+            {
+                if (title != null)
+                {
+                    Renderer.Instance.DrawCenteredScaledTitle(spriteBatch, smallFont, title, y, Color.Black,
+                        white, titleBkgdColor, defaultDeviceWidth);
+                    y += smallFont.LineSpacing / (float)Renderer.Instance.DeviceHeight;
+                }
+            }
         }
 
         private void DrawIcons()

@@ -20,7 +20,7 @@ namespace JigsawGuru
 	{
 		// ---------- constants ----------
 
-		const Photo.Format iconFormat = Photo.Format.Object;
+		const Photo.Format iconFormat = Photo.Format.xnb;
 
 		// ---------- variables ----------
 
@@ -291,7 +291,7 @@ namespace JigsawGuru
 						// to the photo's own content.
 						if (Serializer.Instance.FileExists (ApplicationHelpers.ApplicationShortName, screenshotFileName + ".jpg")) {
 							try {
-								photo.LoadScreenshot (screenshotFileName, Photo.Format.JPEG);
+								photo.LoadScreenshot (screenshotFileName, Photo.Format.jpeg);
 							} catch {
 								photo.Load (this.contentMgr);
 							}
@@ -463,19 +463,6 @@ namespace JigsawGuru
 				);
 				firstY += lineHeight;
 			}
-		}
-
-		protected override void UseIcon (Vector2 position)
-		{
-			int x = (int)position.X;
-			int y = (int)position.Y;
-			// Tip zones are checked first, so they take precedence over icons under them.
-			if (this.prevTipRect.Contains (x, y))
-				NewTip (currentTip - 1);
-			else if (this.nextTipRect.Contains (x, y))
-				NewTip (currentTip + 1);
-			else
-				base.UseIcon (position);
 		}
 	}
 }

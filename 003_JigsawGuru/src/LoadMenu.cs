@@ -21,7 +21,7 @@ namespace JigsawGuru
         /// <summary>
         /// Menu icons are drawn with the lossy photo format.
         /// </summary>
-        private const Format iconFormat = Format.Lossy;
+        private const Format iconFormat = Format.jpeg;
 
         #endregion
 
@@ -128,7 +128,7 @@ namespace JigsawGuru
                     {
                         try
                         {
-                            photo.LoadScreenshot(path, Format.Portable);
+                            photo.LoadScreenshot(path, Format.jpeg);
                         }
                         catch
                         {

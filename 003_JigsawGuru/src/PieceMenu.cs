@@ -22,7 +22,7 @@ namespace JigsawGuru
         /// Menu icons are drawn with the lossy photo format, the same constant each menu screen
         /// declares.
         /// </summary>
-        private const Format iconFormat = Format.Lossy;
+        private const Format iconFormat = Format.jpeg;
 
         #endregion
 

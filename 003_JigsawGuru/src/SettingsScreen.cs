@@ -23,7 +23,7 @@ namespace JigsawGuru
         /// <summary>
         /// Menu icons are drawn with the lossy photo format.
         /// </summary>
-        private const Format iconFormat = Format.Lossy;
+        private const Format iconFormat = Format.jpeg;
 
         #endregion
 

@@ -97,7 +97,7 @@ namespace JigsawGuru
 							TimeDescription(bestTimes, 12, 9, true),
 						};
 						
-						Photo photo = new Photo(photoName.Replace("photos/", "photos/thumbnails/"), null, desc, photoFormat);
+						Photo photo = new Photo(photoName.Replace("photos/", "photos/thumbnails/"), null, desc, PhotoMenu.photoFormat);
 						try {
 							// Photos named with the "zzz_" prefix are loaded through the
 							// custom-photo path instead of the content manager.
