@@ -5,6 +5,9 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Xunit;
 
+// The engine and the games are singletons over one graphics device: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FairyEngine.Tests
 {
     /// <summary>
