@@ -221,6 +221,12 @@ namespace PuzzleMaster
             return GameScreenManager.Instance.Select("HelpMenu", puzzleScreen);
         }
 
+        public override IGameScreen GoToNextScreen(string nextScreen)
+        {
+            // The state restore reopens the settings over this menu, as the settings icon does.
+            return GameScreenManager.Instance.Select(nextScreen, this);
+        }
+
         private void SaveGame()
         {
             // Three paths: no save writes at once, a readable save info file prompts with its

@@ -135,6 +135,7 @@ namespace PuzzleMaster
         private bool downKeyPressed;
 
         private bool enterKeyPressed;
+        private bool startPressed;
         private bool photoToggle;
 
         #endregion
@@ -331,7 +332,7 @@ namespace PuzzleMaster
             leftCtrlPressed = rightCtrlPressed = true;
             num0Pressed = numDecimalPressed = true;
             upKeyPressed = downKeyPressed = true;
-            enterKeyPressed = true;
+            enterKeyPressed = startPressed = true;
             
             if (args != null)
             {
@@ -662,6 +663,11 @@ namespace PuzzleMaster
                 InputHelpers.NoRepeatToggle(kbState.IsKeyDown(Keys.Space) ||
                     padState.Buttons.A == ButtonState.Pressed, ref spacePressed, ref toggle);
                 InputHelpers.NoRepeatToggle(kbState.IsKeyDown(Keys.Enter), ref enterKeyPressed, ref photoToggle);
+                // Pad Start opens the in-game menu, as a click on its icon does.
+                if (InputHelpers.NoRepeatToggle(padState.Buttons.Start == ButtonState.Pressed, ref startPressed, ref toggle))
+                {
+                    ShowGameMenu();
+                }
             }
 
             #endregion

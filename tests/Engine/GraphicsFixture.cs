@@ -37,6 +37,7 @@ namespace FairyEngine.Tests
 
             Run(() =>
             {
+                GameFixture.CleanEngine();
                 Game = new Game();
                 GraphicsDeviceManager graphics = new GraphicsDeviceManager(Game);
                 ((IGraphicsDeviceManager)graphics).CreateDevice();
