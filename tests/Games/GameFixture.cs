@@ -12,13 +12,15 @@
 // g.Find<T>() a registered one, g.Confirming/g.ConfirmText the confirmation dialog;
 // GameFixture.Field<T>(obj, "name") / SetField read and write a private field, of a base class
 // too; g.SavePath("x.xml") is a file in the save container, g.WriteSave("x.xml", text) writes
-// one, g.Saves() lists them. g.Begin() empties the saves, closes a pending confirmation and
+// one, g.Saves() lists them; g.Mouse(x, y, down) puts the mouse on the window for a frame.
+// g.Begin() empties the saves, closes a pending confirmation and
 // turns trial mode back on.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
@@ -54,9 +56,25 @@ namespace FairyEngine.Tests
             // A disposed game shut OpenAL down but left it marked as started.
             FieldInfo sound = typeof(SoundEffect).GetField("_systemState", All);
             sound.SetValue(null, Enum.ToObject(sound.FieldType, 0));
+            FakeMouse();
             GuideHelpers.Player = PlayerIndex.One;
             Guide.IsTrialMode = true;
             GuideHelpers.CheckTrialMode();
+        }
+
+        /// <summary>
+        /// The pointer the games see: MonoGame reads SDL's global mouse state, for which these
+        /// stand in from the game's start on.
+        /// </summary>
+        public static int MouseX, MouseY, MouseButtons;
+
+        private static void FakeMouse()
+        {
+            FieldInfo sdlMouse = typeof(Game).Assembly.GetType("Sdl+Mouse").GetField("GetGlobalState");
+            ParameterExpression x = Expression.Parameter(typeof(int).MakeByRefType()), y = Expression.Parameter(typeof(int).MakeByRefType());
+            Func<string, Expression> read = name => Expression.Field(null, typeof(GameFixture).GetField(name));
+            sdlMouse.SetValue(null, Expression.Lambda(sdlMouse.FieldType, Expression.Block(Expression.Assign(x, read("MouseX")), Expression.Assign(y, read("MouseY")),
+                Expression.Convert(read("MouseButtons"), sdlMouse.FieldType.GetMethod("Invoke").ReturnType)), x, y).Compile());
         }
 
         /// <summary>Makes this thread MonoGame's UI thread, the one graphics calls must come from.</summary>
@@ -220,6 +238,18 @@ namespace FairyEngine.Tests
             });
         }
 
+        /// <summary>
+        /// Puts the mouse at a point of the game's window, with its button down or up, for a frame.
+        /// </summary>
+        public void Mouse(int x, int y, bool down)
+        {
+            Rectangle window = Run(() => Game.Window.ClientBounds);
+            GameFixture.MouseX = window.X + x;
+            GameFixture.MouseY = window.Y + y;
+            GameFixture.MouseButtons = down ? 1 : 0;
+            Frames(1);
+        }
+
         public void Press(Keys key)
         {
             Frames(1);
@@ -283,6 +313,9 @@ namespace FairyEngine.Tests
         {
             Run(() =>
             {
+                // Without its handler, stopping the song doesn't start the next one, so no song
+                // streams while the game goes.
+                typeof(MediaPlayer).GetField("MediaStateChanged", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
                 MediaPlayer.Stop();
                 Game.Dispose();
             });

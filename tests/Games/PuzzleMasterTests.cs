@@ -19,41 +19,24 @@ namespace FairyEngine.Tests
     /// (icon slot i is centred at x = 50 + 100 i, y = 437), the game's own start and close.
     /// </summary>
     [Collection("PuzzleMaster")]
-    public class PuzzleMasterTests : IDisposable
+    public class PuzzleMasterTests
     {
         private const BindingFlags Hidden = BindingFlags.Instance | BindingFlags.NonPublic;
         private static readonly int[] flags = { 73, 9, 41, 37, 74, 2, 160, 164, 82, 146, 144, 148 };
-        private static readonly FieldInfo sdlMouse = typeof(Game).Assembly.GetType("Sdl+Mouse").GetField("GetGlobalState");
-        private static int mouseX, mouseY, mouseButtons;
         private readonly GameFixture<PuzzleMaster.PuzzleMaster> g;
-        private readonly object realMouse = sdlMouse.GetValue(null);
 
         public PuzzleMasterTests(GameFixture<PuzzleMaster.PuzzleMaster> g)
         {
             this.g = g;
             g.Begin();
-            // MonoGame reads the mouse from SDL's global pointer state: the tests' mouse stands in.
-            ParameterExpression x = Expression.Parameter(typeof(int).MakeByRefType()), y = Expression.Parameter(typeof(int).MakeByRefType());
-            Type mouse = sdlMouse.FieldType, buttons = mouse.GetMethod("Invoke").ReturnType;
-            Func<string, Expression> read = name => Expression.Field(null, typeof(PuzzleMasterTests).GetField(name, BindingFlags.Static | BindingFlags.NonPublic));
-            sdlMouse.SetValue(null, Expression.Lambda(mouse, Expression.Block(Expression.Assign(x, read("mouseX")),
-                Expression.Assign(y, read("mouseY")), Expression.Convert(read("mouseButtons"), buttons)), x, y).Compile());
             Mouse(400, 240, false);
             g.Select("MainMenu");
         }
 
-        public void Dispose()
-        {
-            sdlMouse.SetValue(null, realMouse);
-        }
-
         private void Mouse(int x, int y, bool down)
         {
-            Rectangle window = g.Run(() => g.Game.Window.ClientBounds);
-            mouseX = window.X + x;
-            mouseY = window.Y + y;
-            mouseButtons = down ? 1 : 0;
-            g.Frames(2);
+            g.Mouse(x, y, down);
+            g.Frames(1);
         }
 
         // Moves to the first point, presses, moves on to the last point in steps and releases.

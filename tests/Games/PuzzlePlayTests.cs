@@ -16,15 +16,11 @@ using PieceBrowser = PuzzleMaster.PieceBrowser;
 namespace FairyEngine.Tests
 {
     // The play inside a puzzle, through the PuzzleScreen of JigsawGuru, by keyboard, pad and mouse.
-    // MonoGame reads the mouse from SDL's global pointer state: the tests' mouse stands in for it.
     [Collection(JigsawGuruCollection.Name)]
-    public class PuzzlePlayTests : IDisposable
+    public class PuzzlePlayTests
     {
         // The cut of a real 4x3 game's save, row after row.
         static readonly int[] flags = { 105, 1, 129, 165, 96, 138, 34, 132, 88, 26, 24, 22 };
-        static readonly FieldInfo sdlMouse = typeof(Game).Assembly.GetType("Sdl+Mouse").GetField("GetGlobalState");
-        static readonly object realMouse = sdlMouse.GetValue(null);
-        public static int MouseX, MouseY, MouseButtons;
 
         readonly GameFixture<JigsawGuru.JigsawGuru> g;
         PuzzleScreen screen;
@@ -33,15 +29,9 @@ namespace FairyEngine.Tests
         {
             g = game;
             g.Begin();
-            ParameterExpression x = Expression.Parameter(typeof(int).MakeByRefType()), y = Expression.Parameter(typeof(int).MakeByRefType());
-            Func<string, Expression> read = name => Expression.Field(null, typeof(PuzzlePlayTests).GetField(name));
-            sdlMouse.SetValue(null, Expression.Lambda(sdlMouse.FieldType, Expression.Block(Expression.Assign(x, read("MouseX")), Expression.Assign(y, read("MouseY")),
-                Expression.Convert(read("MouseButtons"), sdlMouse.FieldType.GetMethod("Invoke").ReturnType)), x, y).Compile());
             if (g.Screen is StartMenu)
                 g.PadStart();
         }
-
-        public void Dispose() => sdlMouse.SetValue(null, realMouse);
 
         Board Board { get { return GameFixture.Field<Board>(screen, "board"); } }
         PieceBrowser Browser { get { return GameFixture.Field<PieceBrowser>(screen, "leftBrowser"); } }
@@ -85,11 +75,7 @@ namespace FairyEngine.Tests
 
         void Mouse(Vector2 at, bool down)
         {
-            Rectangle window = g.Run(() => g.Game.Window.ClientBounds);
-            MouseX = window.X + (int)at.X;
-            MouseY = window.Y + (int)at.Y;
-            MouseButtons = down ? 1 : 0;
-            g.Frames(1);
+            g.Mouse((int)at.X, (int)at.Y, down);
         }
 
         // Presses, moves in steps and releases; a drag to where it started is a click.
