@@ -4,8 +4,9 @@
 // Once MonoGame (DesktopGL) has loaded SDL2 and initialised its joystick and game controller
 // subsystems, it attaches one SDL virtual joystick of type "game controller" to that same SDL
 // instance; MonoGame then sees it arrive as player one. Its only behaviour: the Start button
-// (SDL game controller button 6) is held while Enter is held on the keyboard of the game's
-// window. If a real game controller is already connected, it attaches nothing.
+// (SDL game controller button 6) is held while Tab is held on the keyboard of the game's
+// window; no screen of either game reads Tab itself. If a real game controller is already
+// connected, it attaches nothing.
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -42,7 +43,7 @@ internal static unsafe class VirtualGamePad
     private const int AxisCount = 6;        // SDL_CONTROLLER_AXIS_MAX
     private const int ButtonCount = 15;     // A, B, X, Y, Back, Guide, Start, sticks, shoulders, d-pad
     private const int ButtonStart = 6;      // SDL_CONTROLLER_BUTTON_START
-    private const int ScancodeReturn = 40;  // SDL_SCANCODE_RETURN
+    private const int ScancodeTab = 43;     // SDL_SCANCODE_TAB
 
     [DllImport("libc.so.6", EntryPoint = "dlopen")]
     private static extern IntPtr dlopen_libc(string file, int mode);
@@ -125,14 +126,14 @@ internal static unsafe class VirtualGamePad
                 Log("could not attach a virtual game controller: " + Marshal.PtrToStringUTF8(getError()));
                 return;
             }
-            Log("virtual game controller attached; Enter holds Start.");
+            Log("virtual game controller attached; Tab holds Start.");
 
             byte held = 0;
             while (true)
             {
                 Thread.Sleep(16);
                 byte* keys = getKeyboardState(null);
-                byte down = (byte)(keys[ScancodeReturn] != 0 ? 1 : 0);
+                byte down = (byte)(keys[ScancodeTab] != 0 ? 1 : 0);
                 if (down == held)
                     continue;
                 lockJoysticks();
