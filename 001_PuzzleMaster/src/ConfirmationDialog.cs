@@ -514,9 +514,9 @@ namespace PuzzleMaster
                 if (s != null)
                 {
                     Vector2 size = font.MeasureString(s);
-                    // The title measure is kept unless a non-null description line is taller. The
-                    // width of whichever measure is kept feeds the horizontal centring below.
-                    if (size.Y > sizeVector.Y)
+                    // The title measure is kept unless a non-null description line is wider. The
+                    // width of the widest line feeds the horizontal centring below.
+                    if (size.X > sizeVector.X)
                     {
                         sizeVector = size;
                     }
@@ -529,6 +529,9 @@ namespace PuzzleMaster
             foreach (string s in desc)
             {
                 pos.Y += ySpacing;
+                // A null line is left blank.
+                if (s == null)
+                    continue;
                 pos.X = Renderer.Instance.DeviceWidth * 0.65f + sizeVector.X * 0.5f - font.MeasureString(s).X * 0.5f * 0.8f;
                 spriteBatch.DrawString(font, s, pos, textColor, 0.0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0.0f);
             }

@@ -83,7 +83,9 @@ namespace PuzzleMaster
             gameLogo = Renderer.Instance.LoadTexture(contentMgr, "textures/jigsawlogo", ".png");
             companyLogo = Renderer.Instance.LoadTexture(contentMgr, "textures/fairyenginelogo", ".png");
 
-            spriteBatch = Renderer.Instance.CreateSpriteBatch();
+            // One sprite batch serves every visit.
+            if (spriteBatch == null)
+                spriteBatch = Renderer.Instance.CreateSpriteBatch();
 
             font = Renderer.Instance.LoadFont(contentMgr, "fonts/wascoSansBold20");
             smallFont = Renderer.Instance.LoadFont(contentMgr, "fonts/wascoSansBold12");

@@ -282,9 +282,12 @@ namespace PuzzleMaster
 				}
 	
 				if (InputHelpers.NoRepeatToggle(kbState.IsKeyDown(Keys.Space) || padState.Buttons.A == ButtonState.Pressed, ref spaceKeyPressed, ref dummy)) {
-					// Space or pad A triggers icon 7 and Back or pad B icon 0 directly, without
-					// checking visibility or enabling.
-					ClickIcon(7);
+					// Space or pad A triggers icon 7 and Back or pad B icon 0 directly; a hidden or
+					// disabled icon 7 gives the error sound instead, as a tap on it does.
+					if (IsIconVisible(7) && IsIconEnabled(7))
+						ClickIcon(7);
+					else
+						errorSound.Play();
 				}
 				if (InputHelpers.NoRepeatToggle(kbState.IsKeyDown(Keys.Back) || padState.Buttons.B == ButtonState.Pressed, ref backspaceKeyPressed, ref dummy)) {
 					ClickIcon(0);
@@ -335,9 +338,9 @@ namespace PuzzleMaster
 		private void UseIcon(Vector2 position)
 		{
 			int icon = TappedIcon(position);
-			// Indices without an icon entry are ignored; disabled icons give the error sound
-			// instead of acting.
-			if (icon >= 0 && icons[icon] != null) {
+			// Indices without an icon entry and hidden icons are ignored; disabled icons give the
+			// error sound instead of acting.
+			if (icon >= 0 && icons[icon] != null && IsIconVisible(icon)) {
 				if (IsIconEnabled(icon)) {
 					PlayIconSound(icon);
 					currentIcon = icon;
@@ -559,10 +562,11 @@ namespace PuzzleMaster
 			// Line spacing is wrong on platforms other than wp7, so we'll
 			// have to incrementally draw strings for now
 			if (desc != null) {			
+				// A null line is left blank.
 				foreach (var line in desc) {
-					var lineDimensions = descFont.MeasureString(line) * textScale;
+					var lineDimensions = descFont.MeasureString(line ?? "") * textScale;
 					position.X = Renderer.Instance.DeviceWidth / 2 - lineDimensions.X * 0.5f;
-					sprite.DrawString(descFont, line, position, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
+					sprite.DrawString(descFont, line ?? "", position, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
 					position.Y += LINE_SPACING;
 				}
 			}

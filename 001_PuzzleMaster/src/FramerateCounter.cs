@@ -67,9 +67,9 @@ namespace PuzzleMaster
 
             spriteBatch.Begin();
             spriteBatch.DrawInt32(spriteFont, frameRate, fpsScreenLocation, Color.White);
-            // While frameRate is 0 this divides by zero, giving infinity, and the int cast of that
-            // is undefined. Note that 1000000/fps is microseconds per frame, not milliseconds.
-            spriteBatch.DrawInt32(spriteFont, (int)(1000000.0f / frameRate), msScreenLocation, Color.White);
+            // While frameRate is still 0 this shows 0. Note that 1000000/fps is microseconds per
+            // frame, not milliseconds.
+            spriteBatch.DrawInt32(spriteFont, frameRate > 0 ? (int)(1000000.0f / frameRate) : 0, msScreenLocation, Color.White);
             // The cast overflows for heaps above about 2 GB.
             spriteBatch.DrawInt32(spriteFont, (int)mem, memScreenLocation, Color.White);
             spriteBatch.End();

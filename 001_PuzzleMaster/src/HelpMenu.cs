@@ -101,7 +101,8 @@ namespace PuzzleMaster
 
         protected override bool IsIconEnabled(int icon)
         {
-            return true;
+            // The use icon is disabled while it is drawn so.
+            return Icon(icon) != IconDisable;
         }
 
         protected override void ClickIcon(int icon)
@@ -150,8 +151,8 @@ namespace PuzzleMaster
         }
 
         /// <summary>
-        /// The use icon appears disabled while Show Shapes or Show Misplaced is already active.
-        /// Because ClickIcon does not check this, Use still runs.
+        /// The use icon appears disabled while Show Shapes or Show Misplaced is already active,
+        /// and IsIconEnabled then keeps Use from running.
         /// </summary>
         protected override Texture2D Icon(int icon)
         {

@@ -19,6 +19,7 @@ namespace PuzzleMaster
 
         private bool enableLoadGame;
         private bool enableBestTimes;
+        private bool backPressed;
         
 
         public MainMenu() : base()
@@ -170,6 +171,8 @@ namespace PuzzleMaster
         public override void Select(object[] args)
         {
             base.Select(args);
+            // A Back still held from the screen that came back here does not end the game.
+            backPressed = true;
 
             string[] loadfiles = Serializer.Instance.GetFiles("JigsawGuru", "*.info.xml");
             enableLoadGame = (loadfiles != null && loadfiles.Length > 0);
@@ -187,6 +190,10 @@ namespace PuzzleMaster
         public override void Update(float deltaTime, KeyboardState kbState, GamePadState padState, TouchCollection touchState)
         {
             base.Update(deltaTime, kbState, padState, touchState);
+            // Back on the main menu ends the game.
+            bool toggled = false;
+            if (InputHelpers.NoRepeatToggle(padState.Buttons.Back == ButtonState.Pressed, ref backPressed, ref toggled))
+                GameScreenManager.Instance.ExitRequested = true;
         }
 
         public void ComposeEmail()

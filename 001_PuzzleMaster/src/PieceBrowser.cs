@@ -1143,10 +1143,11 @@ namespace PuzzleMaster
                         // at the end is drawn but is not counted.
                         nbVisibleItems = (int)browserRatio * Thickness;
 
-                        // Navigation bar is located on the outside of the browser rectangle.
+                        // Navigation bar is located on the outside of the browser rectangle: on
+                        // its screen-facing side, which is the left or top one on the far side.
                         if (IsVertical)
                         {
-                                navigationRect.X = browserRect.X + browserRect.Width;
+                                navigationRect.X = Side == DrawSide.Right ? browserRect.X - Size / 2 : browserRect.X + browserRect.Width;
                                 navigationRect.Y = browserRect.Y;
                                 navigationRect.Width = Size / 2;
                                 navigationRect.Height = browserRect.Height;
@@ -1154,7 +1155,7 @@ namespace PuzzleMaster
                         else
                         {
                                 navigationRect.X = browserRect.X;
-                                navigationRect.Y = browserRect.Y + browserRect.Height;
+                                navigationRect.Y = Side == DrawSide.Right ? browserRect.Y - Size / 2 : browserRect.Y + browserRect.Height;
                                 navigationRect.Width = browserRect.Width;
                                 navigationRect.Height = Size / 2;
                         }
@@ -1283,7 +1284,7 @@ namespace PuzzleMaster
                                 else
                                 {
                                         browserRect.X += (int)(browserRect.Width * (1.0f - openingAmount));
-                                        navigationRect.X = browserRect.X + browserRect.Width;
+                                        navigationRect.X = browserRect.X - navigationRect.Width;
                                 }
                         }
                         else
@@ -1296,7 +1297,7 @@ namespace PuzzleMaster
                                 else
                                 {
                                         browserRect.Y += (int)(browserRect.Height * (1.0f - openingAmount));
-                                        navigationRect.Y = browserRect.Y + browserRect.Height;
+                                        navigationRect.Y = browserRect.Y - navigationRect.Height;
                                 }
                         }
 

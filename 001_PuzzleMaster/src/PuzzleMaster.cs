@@ -130,9 +130,9 @@ namespace PuzzleMaster
             // Update the game screens for this iteration
             gameScreenManager.Update(deltaTime, kbState, padState, touchState);
 
-            // Back exits the whole game after screens have handled input, so any screen that maps
-            // Back to its own action also ends the app. A confirmed Quit asks for the same.
-            if (padState.Buttons.Back == ButtonState.Pressed || gameScreenManager.ExitRequested)
+            // A confirmed Quit, or Back on the main menu, asks to end the game. Other screens
+            // keep Back for their own action.
+            if (gameScreenManager.ExitRequested)
             {
                 Exit();
             }

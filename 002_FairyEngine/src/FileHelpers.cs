@@ -45,7 +45,7 @@ namespace FairyEngine
                 }
 
                 // Example: with "shot0003" present, the result is "shot0004" plus the extension.
-                return Path.Combine(path, string.Format("{0}{1:0000}{2}", filename, highestNumber + 1, extension));
+                return Path.Combine(path ?? "", string.Format("{0}{1:0000}{2}", filename, highestNumber + 1, extension));
             }
             catch
             {
@@ -53,7 +53,7 @@ namespace FairyEngine
 
             // A missing directory or any other failure gives the bare name, which may overwrite an
             // existing file.
-            return Path.Combine(path, filename + extension);
+            return Path.Combine(path ?? "", filename + extension);
         }
     }
 }

@@ -149,8 +149,9 @@ namespace FairyEngine
                         if (isBlobDown == true)
                         {
                             // The drag position becomes the first finger and the blob the fixed
-                            // second finger, whose delta is zero.
-                            simulatedGestures.Enqueue(new GestureSample(GestureType.Pinch, gs.Timestamp, gs.Position, blob, gs.Delta, Vector2.Zero));
+                            // second finger, whose delta is zero. The drag's end ends the pinch.
+                            GestureType pinch = gs.GestureType == GestureType.DragComplete ? GestureType.PinchComplete : GestureType.Pinch;
+                            simulatedGestures.Enqueue(new GestureSample(pinch, gs.Timestamp, gs.Position, blob, gs.Delta, Vector2.Zero));
                             break;
                         }
                         goto default;

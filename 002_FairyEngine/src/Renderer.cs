@@ -396,6 +396,7 @@ namespace FairyEngine
         {
             device.Indices = indexBuffer;
             device.SetVertexBuffer(vertexBuffer);
+            SamplerState previous = device.SamplerStates[0];
             foreach (EffectPass pass in fx.CurrentTechnique.Passes)
             {
                 pass.Apply();
@@ -407,11 +408,10 @@ namespace FairyEngine
                 }
                 device.DrawIndexedPrimitives(type, 0, 0, vertexCount, 0, primitiveCount);
             }
-            // After drawing, slot 0 is left as the linear, clamped filter state, not the wrap
-            // state chosen earlier.
+            // After drawing, slot 0 gets back the state chosen earlier, wrap included.
             if (!filtering)
             {
-                Filter(true);
+                device.SamplerStates[0] = previous;
             }
         }
 
@@ -604,7 +604,7 @@ namespace FairyEngine
         /// <summary>
         /// Draws plain runs between {code} tokens and hands each code, braces stripped, to
         /// drawSpecialChr. With draw false, nothing is drawn and it only measures. Returns the end
-        /// pen position. An unclosed '{' makes IndexOf return -1 and Substring throws.
+        /// pen position. An unclosed '{' and the rest after it are drawn as plain text.
         /// </summary>
         public Vector2 DrawText(SpriteBatch sprite, SpriteFont font, string text, Vector2 position, Color color,
                                 bool draw,
@@ -639,6 +639,11 @@ namespace FairyEngine
                 if (lastChr == firstChr)
                 {
                     int endCode = text.IndexOf('}', lastChr);
+                    if (endCode < 0)
+                    {
+                        lastChr = text.Length;
+                        continue;
+                    }
                     string special = text.Substring(lastChr + 1, endCode - 1 - lastChr);
                     if (drawSpecialChr != null)
                     {
@@ -656,9 +661,9 @@ namespace FairyEngine
         {
             // first pass for calculating the positioning
             Vector2 endPosition = DrawText(sprite, font, text, position, color, false, drawSpecialChr);
-            // Centring uses the end X from the measuring pass, so it is only right when position.X
-            // is 0. For example, width 800 with end X 600 shifts the text by 100.
-            float freespaceX = deviceWidth * 1f - endPosition.X;
+            // The text is endPosition.X - position.X wide and is centred on the screen, so the
+            // shift from position.X is half of the width left over, less position.X.
+            float freespaceX = deviceWidth * 1f - endPosition.X - position.X;
             // second pass for actually drawing the text
             DrawText(sprite, font, text, position + (freespaceX * .5f) * Vector2.UnitX, color, true, drawSpecialChr);
         }

@@ -114,8 +114,9 @@ namespace FairyEngine
         {
             this.allowMusic = true;
             MediaPlayer.IsRepeating = false;
-            // Each accept adds another handler, so accepting twice (for example, start and then
-            // LoadState) makes songs skip ahead.
+            // The handler is removed first, so accepting twice (for example, start and then
+            // LoadState) still leaves one.
+            MediaPlayer.MediaStateChanged -= new EventHandler<EventArgs>(MediaPlayer_MediaStateChanged);
             MediaPlayer.MediaStateChanged += new EventHandler<EventArgs>(MediaPlayer_MediaStateChanged);
             this.PlayNextSong();
         }

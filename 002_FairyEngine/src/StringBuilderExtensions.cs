@@ -35,22 +35,22 @@ namespace FairyEngine
             if (number < 0)
             {
                 stringBuilder.Append('-');
-                // int.MinValue stays negative when negated, and the digit loop then produces no
-                // valid digits for it.
+                // int.MinValue stays negative when negated; read as unsigned it is 2147483648.
                 number = -number;
             }
+            uint value = (uint)number;
 
             // calculate digits
             int digits = 0;
             do
             {
                 // Digits come out least significant first, e.g. 407 yields '7','0','4'.
-                int digit = number % 10;
+                int digit = (int)(value % 10);
                 numberBuffer[digits] = (char)('0' + digit);
-                number /= 10;
+                value /= 10;
                 digits++;
             }
-            while (number > 0 || digits < minDigits);
+            while (value > 0 || digits < minDigits);
 
             // build actual digits in reverse order
             digits--;

@@ -27,6 +27,8 @@ namespace FairyEngine
       if (writer == null)
         throw new ArgumentNullException("writer");
       this.writer = writer;
+      // The caller owns the writer, so no finalizer may flush or close it.
+      GC.SuppressFinalize(this);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -48,7 +49,7 @@ namespace JigsawGuru
 				rows = int.Parse (sRows),
 				columns = int.Parse (sColumns),
 				time = TimeSpan.Parse (sTime),
-				date = DateTime.Parse (sDate),
+				date = DateTime.Parse (sDate, CultureInfo.InvariantCulture),
 				help = bool.Parse (sHelp)
 			};
 		}
@@ -59,7 +60,7 @@ namespace JigsawGuru
 			writer.WriteAttributeString ("rows", this.rows.ToString ());
 			writer.WriteAttributeString ("columns", this.columns.ToString ());
 			writer.WriteAttributeString ("time", this.time.ToString ());
-			writer.WriteAttributeString ("date", this.date.ToString ());
+			writer.WriteAttributeString ("date", this.date.ToString (CultureInfo.InvariantCulture));
 			writer.WriteAttributeString ("help", this.help.ToString ());
 			writer.WriteEndElement ();
 		}

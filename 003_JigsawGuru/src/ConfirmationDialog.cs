@@ -500,7 +500,7 @@ namespace JigsawGuru
                 if (description != null)
                 {
                     dimensions = font.MeasureString(description) * deviceScale;
-                    if (dimensions.Y > maximum.Y)
+                    if (dimensions.X > maximum.X)
                         maximum = dimensions;
                 }
             }

@@ -88,7 +88,9 @@ namespace JigsawGuru
 			this.companyLogo = Renderer.Instance.LoadTexture (this.contentMgr, "textures/fairyenginelogo", ".png");
 			this.companyText = Renderer.Instance.LoadTexture (this.contentMgr, "textures/fairyenginetext", ".png");
 			this.freeText = Renderer.Instance.LoadTexture (this.contentMgr, "textures/free", ".png");
-			this.spriteBatch = Renderer.Instance.CreateSpriteBatch ();
+			// One sprite batch serves every visit.
+			if (this.spriteBatch == null)
+				this.spriteBatch = Renderer.Instance.CreateSpriteBatch ();
 			this.font = Renderer.Instance.LoadFont (contentMgr, "fonts/wascoSansBold20");
 			this.smallFont = Renderer.Instance.LoadFont (contentMgr, "fonts/wascoSansBold12");
 			this.logoRect = new Rectangle ();

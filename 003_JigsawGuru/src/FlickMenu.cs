@@ -370,8 +370,12 @@ namespace JigsawGuru
                     padState.Buttons.A == ButtonState.Pressed,
                     ref spaceKeyPressed, ref isEdge)) 
                 {
-                    PlayIconSound(CurrentIcon);
-                    ClickIcon(CurrentIcon);
+                    // A disabled icon does nothing, as with the mouse.
+                    if (IsIconEnabled(CurrentIcon))
+                    {
+                        PlayIconSound(CurrentIcon);
+                        ClickIcon(CurrentIcon);
+                    }
                 }
 
                 // Back key or B button
@@ -462,7 +466,8 @@ namespace JigsawGuru
         {
             int tapped = TappedIcon(position);
 
-            if (tapped >= 0 && icons[tapped] != null)
+            // Hidden icons are not drawn and do nothing.
+            if (tapped >= 0 && icons[tapped] != null && IsIconVisible(tapped))
             {
                 if (IsIconEnabled(tapped))
                 {

@@ -62,8 +62,9 @@ namespace JigsawGuru
 			this.spriteBatch.Begin ();
 
 			this.spriteBatch.DrawInt32 (this.spriteFont, this.frameRate, this.fpsScreenLocation, Color.White);
-			// 1,000,000 divided by fps gives microseconds per frame; 30 fps shows 33333.
-			this.spriteBatch.DrawInt32 (this.spriteFont, (int)(1000000.0f / this.frameRate), this.msScreenLocation, Color.White);
+			// 1,000,000 divided by fps gives microseconds per frame; 30 fps shows 33333, and no
+			// rate yet shows 0.
+			this.spriteBatch.DrawInt32 (this.spriteFont, this.frameRate > 0 ? (int)(1000000.0f / this.frameRate) : 0, this.msScreenLocation, Color.White);
 			this.spriteBatch.DrawInt32 (this.spriteFont, (int)mem, this.memScreenLocation, Color.White);
 
 			this.spriteBatch.End ();

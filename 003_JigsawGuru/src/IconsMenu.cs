@@ -167,8 +167,12 @@ namespace JigsawGuru
                 padState.Buttons.A == ButtonState.Pressed,
                 ref spaceKeyPressed, ref noRepeat))
             {
-                PlayIconSound(currentIcon);
-                ClickIcon(currentIcon);
+                // A disabled icon does nothing, as with the mouse.
+                if (IsIconEnabled(currentIcon))
+                {
+                    PlayIconSound(currentIcon);
+                    ClickIcon(currentIcon);
+                }
             }
 
             MouseState mouseState = Mouse.GetState();
@@ -186,9 +190,9 @@ namespace JigsawGuru
         protected virtual void UseIcon(Vector2 position)
         {
             int icon = TappedIcon(position);
-            // A hit on an empty slot is ignored without sound. A hit on a disabled icon plays the
-            // error sound.
-            if (icon >= 0 && icons[icon] != null)
+            // A hit on an empty slot or a hidden icon is ignored without sound. A hit on a
+            // disabled icon plays the error sound.
+            if (icon >= 0 && icons[icon] != null && IsIconVisible(icon))
             {
                 if (IsIconEnabled(icon))
                 {

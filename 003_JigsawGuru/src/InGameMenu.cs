@@ -279,8 +279,7 @@ namespace JigsawGuru
 					                          infoFileName, 
 					                          this.LoadSavedGameInfo);
 				} catch {
-					this.OverwriteConfirmed (null);
-					return;
+					// savedGameInfo stays null, so the text-only confirmation below asks.
 				}
 				Photo photo = this.savedGameInfo != null ? this.savedGameInfo.CreatePhoto () : null;
 				// With saved-game info, the confirmation shows a picture of the existing save.

@@ -286,8 +286,8 @@ namespace JigsawGuru
         /// <summary>
         /// Appends one closed line strip that starts and ends at the top-left corner and runs
         /// clockwise. A border side is a straight segment, and any other side gets a knob drawn
-        /// outward for a tab or inward for a blank. outlineVertexCount counts line segments, which
-        /// is one less than the vertices added.
+        /// outward for a tab or inward for a blank. outlineVertexCount counts the vertices added;
+        /// the strip has one line segment fewer.
         /// </summary>
         public void CreateOutline(IList<VertexPositionColor> vertices)
         {
@@ -301,8 +301,7 @@ namespace JigsawGuru
                 CreateOutlineSide(vertices, color, 0, 2, TopIsTab ? 1 : -1);
             }
             vertices.Add(new VertexPositionColor(new Vector3(0.5f, 0.5f, 0), color));
-            // Covers the segment into the top-right corner plus one more. The starting vertex adds
-            // no segment, so the overall total still comes out as vertices minus one.
+            // Counts the starting vertex and the top-right corner.
             outlineVertexCount += 2;
 
             if (!RightIsBorder)

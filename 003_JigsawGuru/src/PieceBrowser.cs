@@ -76,7 +76,7 @@ namespace JigsawGuru
         /// When closed it rests at piecePercentageVisibleWhenClosed / Thickness, not 0, so a strip
         /// of the tray stays on screen as a handle.
         /// </summary>
-        private float openingAmount = 0f; // between 0 = closed and 1 = fully open
+        private float openingAmount = 1f; // between 0 = closed and 1 = fully open
         private bool touchedToOpen = false;
         private bool touchedToFlick = false;
         private Vector2 browserPosition = Vector2.Zero;

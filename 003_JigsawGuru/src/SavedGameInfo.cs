@@ -59,9 +59,8 @@ namespace JigsawGuru
 			if (att != null)
 			{
 				TimeSpan ts = TimeSpan.Parse(att.Value);
-				// Days are dropped because only the hours part is kept: "1.02:03:04" shows as
-				// "02:03:04".
-				time = string.Format("{0:00}:{1:00}:{2:00}", ts.Hours, ts.Minutes, ts.Seconds);
+				// Whole days count as hours: "1.02:03:04" shows as "26:03:04".
+				time = string.Format("{0:00}:{1:00}:{2:00}", (int)ts.TotalHours, ts.Minutes, ts.Seconds);
 			}
 
 			att = element.Attribute("date");

@@ -332,8 +332,8 @@ namespace JigsawGuru
             // Snap the central piece.
             Snap(piece);
 
-            // Get out if we don't actually know where we are.
-            if (pieceRow < 0 || pieceCol < 0)
+            // Get out if we don't actually know where we are, or if a single piece is dropped.
+            if (pieceRow < 0 || pieceCol < 0 || group == null)
                 return;
 
             int offsetRow;

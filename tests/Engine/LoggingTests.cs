@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using FairyEngine;
 using Xunit;
@@ -42,6 +44,24 @@ namespace FairyEngine.Tests
             logger.Dispose();
 
             Assert.ThrowsAny<System.Exception>(() => logger.LogMessage(new LogMessage(LogLevel.Info, "late")));
+        }
+
+        [Fact]
+        public void ATextLoggerLeftUndisposedLeavesTheCallersWriterOpen()
+        {
+            StringWriter writer = new StringWriter();
+            LogOnce(writer);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            writer.Write("more");
+            Assert.EndsWith("first" + Environment.NewLine + "more", writer.ToString());
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void LogOnce(TextWriter writer)
+        {
+            new TextLogger(writer).LogMessage(new LogMessage(LogLevel.Info, "first"));
         }
     }
 }

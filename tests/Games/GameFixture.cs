@@ -270,18 +270,23 @@ namespace FairyEngine.Tests
         /// </summary>
         public void PadStart()
         {
+            PadButton(6, true);
+            Frames(3);
+            PadButton(6, false);
+            Frames(1);
+        }
+
+        /// <summary>Holds or lets go a button of the virtual pad: 4 is Back, 6 is Start.</summary>
+        public void PadButton(int button, bool down)
+        {
             Run(() =>
             {
                 if (pad == IntPtr.Zero)
                 {
                     pad = GameFixture.AttachPad();
                 }
-                GameFixture.SDL_JoystickSetVirtualButton(pad, 6, 1);
+                GameFixture.SDL_JoystickSetVirtualButton(pad, button, (byte)(down ? 1 : 0));
                 PumpEvents();
-                Frames(3);
-                GameFixture.SDL_JoystickSetVirtualButton(pad, 6, 0);
-                PumpEvents();
-                Frames(1);
             });
         }
 

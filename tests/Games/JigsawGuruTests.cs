@@ -158,6 +158,11 @@ namespace FairyEngine.Tests
 
             Assert.False(g.Confirming);
             Assert.Equal(first, File.GetLastWriteTimeUtc(g.SavePath("brycecanyon.xml")));
+
+            // An unreadable info file still asks, in words only.
+            g.WriteSave("brycecanyon.info.xml", "<puzzle");
+            Choose(1);
+            Assert.Equal("There is already a saved game for this picture. Are you sure you want to overwrite it?", g.ConfirmText);
         }
 
         [Fact]
@@ -310,6 +315,11 @@ namespace FairyEngine.Tests
         {
             Guide.IsTrialMode = false;
             GuideHelpers.CheckTrialMode();
+            // A click where Buy was picks nothing.
+            Point buy = ButtonHelper.IconRect(6).Center;
+            g.Mouse(buy.X, buy.Y, true);
+            g.Mouse(buy.X, buy.Y, false);
+            Assert.Equal(0, GameFixture.Field<int>(g.Screen, "currentIcon"));
 
             g.Press(Buttons.DPadLeft);
             g.Press(Buttons.DPadLeft);

@@ -7,6 +7,7 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 
 namespace FairyEngine.Tests
@@ -98,6 +99,10 @@ namespace FairyEngine.Tests
             Assert.Equal("photos/delicatearch", Field<string>(puzzle, "photoFile"));
             Assert.Equal(1, Field<int>(puzzle, "piecesSelection"));
             Assert.Contains("onboard=\"True\"", File.ReadAllText(g.SavePath("tombstone.puzzle.xml")));
+            // The start accepts the music twice, from the saved state and on its own: one handler
+            // still moves on to the next song.
+            Delegate songEnds = (Delegate)typeof(MediaPlayer).GetField("MediaStateChanged", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Assert.Single(songEnds.GetInvocationList());
         }
 
         [Fact]
@@ -129,6 +134,19 @@ namespace FairyEngine.Tests
             FieldInfo exit = typeof(Game).GetField("_shouldExit", Hidden);
             Call("Update", new GameTime());
             Assert.True((bool)exit.GetValue(g.Game));
+            exit.SetValue(g.Game, false);
+
+            // The pad's Back ends the game from the main menu, but not from a screen it leaves.
+            GameScreenManager.Instance.ExitRequested = false;
+            foreach (string screen in new[] { "CreditsScreen", "MainMenu" })
+            {
+                g.Select(screen);
+                Call("Update", new GameTime());
+                g.PadButton(4, true);
+                Call("Update", new GameTime());
+                g.PadButton(4, false);
+                Assert.Equal(screen == "MainMenu", (bool)exit.GetValue(g.Game));
+            }
             exit.SetValue(g.Game, false);
         }
 
@@ -195,6 +213,8 @@ namespace FairyEngine.Tests
             Icon(0);
             Assert.Equal(new[] { "brycecanyon.info.xml", "brycecanyon.shot.jpg", "brycecanyon.xml" },
                 g.Saves().Where(f => f.StartsWith("brycecanyon")));
+            // A save info with no time shows a blank line for it.
+            g.WriteSave("brycecanyon.info.xml", "<puzzle photo=\"photos/brycecanyon\" rows=\"3\" columns=\"4\" date=\"today\" />");
             Icon(1);
             Assert.Equal("There is already a saved game for this picture:", g.ConfirmText);
             Icon(7);
@@ -208,6 +228,13 @@ namespace FairyEngine.Tests
                 Assert.Equal(1, Field<int>(puzzle, uses[hint]));
                 Click(760, 440);
             }
+            // A hint already shown can't be used again, by tap or by Space.
+            Icon(2);
+            Flick(1);
+            Icon(7);
+            g.Press(Keys.Space);
+            Assert.Equal((1, "HelpMenu"), (Field<int>(puzzle, "showShapesUses"), g.Screen.Name));
+            Icon(0);
             Icon(7);
             Assert.StartsWith("Any unsaved progress will be lost.", g.ConfirmText);
             Icon(0);
@@ -232,6 +259,9 @@ namespace FairyEngine.Tests
             Assert.Equal("Are you sure you want to delete this saved game?", g.ConfirmText);
             Icon(0);
             Assert.DoesNotContain(g.Saves(), f => f.StartsWith("centralpark"));
+            // With no game left, Space has nothing to play.
+            g.Press(Keys.Space);
+            Screen<PuzzleMaster.LoadMenu>();
             Icon(0);
             Screen<PuzzleMaster.MainMenu>();
         }

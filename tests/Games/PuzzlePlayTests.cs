@@ -159,6 +159,10 @@ namespace FairyEngine.Tests
             Assert.Equal((PieceBrowser.VisibilityState.Open, PieceBrowser.DrawSide.Right), (Browser.Visibility, Browser.Side));
             Flick(Keys.LeftControl);
             Assert.Equal((PieceBrowser.VisibilityState.Open, PieceBrowser.DrawSide.Left), (Browser.Visibility, Browser.Side));
+
+            // Docked on the right, its navigation bar lies on screen, along its left edge.
+            Flick(Keys.RightControl);
+            Assert.Equal(GameFixture.Field<Rectangle>(Browser, "browserRect").Left, GameFixture.Field<Rectangle>(Browser, "navigationRect").Right);
         }
 
         [Fact]
