@@ -305,21 +305,21 @@ namespace FairyEngine
           {
             case "PieceMenu":
               {
-                IGameScreen ng = Select("PhotoMenu", null);
-                IGameScreen dbg = ng.GoToNextScreen();
+                IGameScreen photoMenu = Select("PhotoMenu", null);
+                photoMenu.GoToNextScreen();
                 break;
               }
             case "InGameMenu":
               {
-                IGameScreen ng = Select("PuzzleScreen", new object[0]);
-                IGameScreen dbg = ng.GoToNextScreen();
+                IGameScreen puzzleScreen = Select("PuzzleScreen", new object[0]);
+                puzzleScreen.GoToNextScreen();
                 break;
               }
             case "HelpMenu":
               {
-                IGameScreen ng = Select("PuzzleScreen", new object[0]);
-                IGameScreen dbg1 = ng.GoToNextScreen();
-                IGameScreen dbg2 = dbg1.GoToNextScreen();
+                IGameScreen puzzleScreen = Select("PuzzleScreen", new object[0]);
+                IGameScreen inGameMenu = puzzleScreen.GoToNextScreen();
+                inGameMenu.GoToNextScreen();
                 break;
               }
             case "SettingsScreen":
@@ -327,9 +327,9 @@ namespace FairyEngine
               {
                 if (parentScreenName == "InGameMenu")
                 {
-                  IGameScreen ng = Select("PuzzleScreen", new object[0]);
-                  IGameScreen dbg1 = ng.GoToNextScreen();
-                  IGameScreen dbg2 = dbg1.GoToNextScreen(screenName);
+                  IGameScreen puzzleScreen = Select("PuzzleScreen", new object[0]);
+                  IGameScreen inGameMenu = puzzleScreen.GoToNextScreen();
+                  inGameMenu.GoToNextScreen(screenName);
                 }
                 else
                 {
