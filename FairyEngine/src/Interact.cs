@@ -137,21 +137,21 @@ namespace FairyEngine
         {
             base.ReadXml(xmlNode);
 
-            XAttribute att = xmlNode.Attribute("onetime");
+            XAttribute oneTimeAttribute = xmlNode.Attribute("onetime");
             // A missing attribute keeps the current value (OneTime defaults to true), but an
             // attribute that is present and not "True" or "False" makes Boolean.Parse throw.
-            this.OneTime = (att == null) ? this.OneTime : Boolean.Parse(att.Value);
+            this.OneTime = (oneTimeAttribute == null) ? this.OneTime : Boolean.Parse(oneTimeAttribute.Value);
 
-            XAttribute att2 = xmlNode.Attribute("description");
+            XAttribute descriptionAttribute = xmlNode.Attribute("description");
             // Unlike the flags, a missing description resets to null rather than keeping the
             // current value.
-            this.Description = (att2 == null) ? null : att2.Value;
+            this.Description = (descriptionAttribute == null) ? null : descriptionAttribute.Value;
 
-            XAttribute att3 = xmlNode.Attribute("disableonexit");
-            this.DisableOnExit = (att3 == null) ? this.DisableOnExit : Boolean.Parse(att3.Value);
+            XAttribute disableOnExitAttribute = xmlNode.Attribute("disableonexit");
+            this.DisableOnExit = (disableOnExitAttribute == null) ? this.DisableOnExit : Boolean.Parse(disableOnExitAttribute.Value);
 
-            XAttribute att4 = xmlNode.Attribute("fireonenter");
-            this.FireOnEnter = (att4 == null) ? this.FireOnEnter : Boolean.Parse(att4.Value);
+            XAttribute fireOnEnterAttribute = xmlNode.Attribute("fireonenter");
+            this.FireOnEnter = (fireOnEnterAttribute == null) ? this.FireOnEnter : Boolean.Parse(fireOnEnterAttribute.Value);
 
             foreach (XElement node in xmlNode.Elements())
             {
@@ -169,23 +169,23 @@ namespace FairyEngine
 
         /// <summary>
         /// Reads exactly "count" targets in child order, so the count must not exceed the number of
-        /// child elements; if it does, e.Current is null and the attribute read throws.
+        /// child elements; if it does, targetNodes.Current is null and the attribute read throws.
         /// </summary>
         private void ReadTargets(XElement node)
         {
-            XAttribute count = node.Attribute("count");
-            int c = (count == null) ? 0 : Int32.Parse(count.Value);
-            this.targets = new Target[c];
-            var e = node.Elements().GetEnumerator();
-            for (int i = 0; i < c; i++)
+            XAttribute countAttribute = node.Attribute("count");
+            int count = (countAttribute == null) ? 0 : Int32.Parse(countAttribute.Value);
+            this.targets = new Target[count];
+            var targetNodes = node.Elements().GetEnumerator();
+            for (int i = 0; i < count; i++)
             {
-                e.MoveNext();
-                XElement xe = e.Current;
-                XAttribute n = xe.Attribute("name");
+                targetNodes.MoveNext();
+                XElement targetNode = targetNodes.Current;
+                XAttribute nameAttribute = targetNode.Attribute("name");
                 // A target with no name falls back to this interact's own name.
-                string name = (n == null) ? this.Name : n.Value;
-                XAttribute a = xe.Attribute("action");
-                Target.ActionType action = (a == null) ? Target.ActionType.Undefined : Target.ReadAction(a.Value);
+                string name = (nameAttribute == null) ? this.Name : nameAttribute.Value;
+                XAttribute actionAttribute = targetNode.Attribute("action");
+                Target.ActionType action = (actionAttribute == null) ? Target.ActionType.Undefined : Target.ReadAction(actionAttribute.Value);
                 this.targets[i] = new Target(name, action);
             }
         }

@@ -173,13 +173,13 @@ namespace FairyEngine
 
         public void LoadState(XElement xmlNode)
         {
-            XAttribute att = xmlNode.Attribute("music");
+            XAttribute musicAttribute = xmlNode.Attribute("music");
             // One is subtracted so the next PlayNextSong increment resumes the saved song. Values
             // below -1 are clamped.
-            this.currentSong = (att == null) ? -1 : Int32.Parse(att.Value) - 1;
+            this.currentSong = (musicAttribute == null) ? -1 : Int32.Parse(musicAttribute.Value) - 1;
             if (this.currentSong < -1) { this.currentSong = -1; }
-            XAttribute att2 = xmlNode.Attribute("allowmusic");
-            this.allowMusic = (att2 == null) ? this.allowMusic : Boolean.Parse(att2.Value);
+            XAttribute allowMusicAttribute = xmlNode.Attribute("allowmusic");
+            this.allowMusic = (allowMusicAttribute == null) ? this.allowMusic : Boolean.Parse(allowMusicAttribute.Value);
             if (this.allowMusic) { this.AllowMusicAccepted(null); }
         }
 
