@@ -189,12 +189,12 @@ namespace FairyEngine
             {
                 foreach (Object3D child in children)
                 {
-                    HitResult? hitResult2 = child.RecursiveRayCast(rayStart, rayDir, rayLength);
-                    if (hitResult2 != null)
+                    HitResult? childHit = child.RecursiveRayCast(rayStart, rayDir, rayLength);
+                    if (childHit != null)
                     {
                         //Someone closer!
-                        hitResult = hitResult2;
-                        rayLength = hitResult2.Value.Distance;
+                        hitResult = childHit;
+                        rayLength = childHit.Value.Distance;
                     }
                 }
             }
@@ -336,10 +336,10 @@ namespace FairyEngine
 
                 if (recurse)
                 {
-                    Object3D child2 = child.FindChild(name, recurse);
-                    if (child2 != null)
+                    Object3D descendant = child.FindChild(name, recurse);
+                    if (descendant != null)
                     {
-                        return child2;
+                        return descendant;
                     }
                 }
             }

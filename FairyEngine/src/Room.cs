@@ -186,8 +186,8 @@ namespace FairyEngine
         protected virtual void UpdateInteracts(BoxData robotWorldAABB, bool actionPressed)
         {
             // The whole scene is passed so an interactive object can act on other objects in it.
-            foreach (Interact i in interacts)
-                i.Update(level, robotWorldAABB, actionPressed);
+            foreach (Interact interact in interacts)
+                interact.Update(level, robotWorldAABB, actionPressed);
         }
 
 
@@ -198,8 +198,8 @@ namespace FairyEngine
         /// <param name="robotWorldAABB">Robot world AABB.</param>
         protected virtual void UpdateConveyors(float deltaTime, BoxData robotWorldAABB)
         {
-            foreach (ConveyorBelt c in conveyors)
-                c.Update(deltaTime, robotWorldAABB);
+            foreach (ConveyorBelt conveyor in conveyors)
+                conveyor.Update(deltaTime, robotWorldAABB);
         }
 
 
@@ -268,11 +268,11 @@ namespace FairyEngine
         /// <returns>The interact text string.</returns>
         public string InteractText(BoxData robotWorldAABB)
         {
-            foreach (Interact i in interacts)
+            foreach (Interact interact in interacts)
             {
                 // The first interactive object that contains the robot wins, in scene order.
-                if (i.Contains(robotWorldAABB))
-                    return i.Description ?? "{A}";
+                if (interact.Contains(robotWorldAABB))
+                    return interact.Description ?? "{A}";
             }
             return null;
         }

@@ -114,9 +114,9 @@ namespace FairyEngine
         {
             // The object itself is checked before its children, so results come in depth-first,
             // parent-before-child order.
-            T o = obj3d as T;
-            if (o != null)
-                objList.Add(o);
+            T match = obj3d as T;
+            if (match != null)
+                objList.Add(match);
 
             if (obj3d.Children != null)
             {
@@ -134,9 +134,9 @@ namespace FairyEngine
         {
             // Depth-first search: a camera deeper under an earlier child wins over one under a
             // later sibling.
-            Camera o = obj3d as Camera;
-            if (o != null)
-                return o;
+            Camera camera = obj3d as Camera;
+            if (camera != null)
+                return camera;
 
             if (obj3d.Children == null)
                 return null;
