@@ -151,7 +151,7 @@ namespace FairyEngine
             {
                 // Created only once; later loads replace this scene's contents but keep the same
                 // object.
-                door = new Scene((string)null);
+                door = new Scene(null);
                 scene.AddChild(door);
             }
 

@@ -64,8 +64,7 @@ namespace FairyEngine
             base.ReadXml(xmlNode);
             foreach (XElement node in xmlNode.Elements())
             {
-                string element;
-                switch (element = node.Name.ToString())
+                switch (node.Name.ToString())
                 {
                     case "filename":
                         Filename = node.Value;

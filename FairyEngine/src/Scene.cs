@@ -76,8 +76,7 @@ namespace FairyEngine
                     doc = XDocument.Load(reader);
             } catch{ return; }
 
-            var sceneElements = doc.Elements("scene");
-            var sceneElement = sceneElements.GetEnumerator();
+            var sceneElement = doc.Elements("scene").GetEnumerator();
             // Only the first top-level "scene" element is read; a file whose root has another name
             // loads nothing.
             if (!sceneElement.MoveNext())
