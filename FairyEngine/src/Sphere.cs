@@ -99,8 +99,7 @@ namespace FairyEngine
 		/// <param name="data">Sphere data</param>
 		public Sphere(string name, SphereData data) : base(name)
 		{
-			this.data = data
-				;
+			this.data = data;
 		}
 
 		#endregion
