@@ -78,10 +78,10 @@ namespace FairyEngine
         /// <summary>
         /// Reads the quaternion from an XML string.
         /// </summary>
-        /// <param name="vector">The vector.</param>
+        /// <param name="quaternion">The quaternion.</param>
         /// <param name="xmlString">XML string containing 4 floats separated by blanks.</param>
         /// <returns>The quaternion.</returns>
-        public static Quaternion FromXmlString(this Quaternion vector, string xmlString)
+        public static Quaternion FromXmlString(this Quaternion quaternion, string xmlString)
         {
             string[] elements = xmlString.Split(' ');
             float x = float.Parse(elements[0], CultureInfo.InvariantCulture.NumberFormat);
