@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 namespace FairyEngine
 {
     /// <summary>
-    /// Base class for all game screens. Derived screen classes need to be registered at the <see cref="ScreenManager" />.
+    /// Base class for all game screens. Derived screen classes need to be registered at the <see cref="GameScreenManager" />.
     /// </summary>
     public abstract class GameScreen
     {
@@ -24,7 +24,7 @@ namespace FairyEngine
         protected Effect debugEffect;
 
         /// <summary>
-        /// An oos transform.
+        /// An orthographic transform mapping the unit square onto the screen.
         /// </summary>
         protected static Matrix ortho = Matrix.CreateOrthographicOffCenter(0, 1, 0, 1, -1, 1);
 
