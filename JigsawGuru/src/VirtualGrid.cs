@@ -477,16 +477,15 @@ namespace JigsawGuru
                     break;
             }
 
-            // Despite its name, this is true when the side is neither border nor tab, that is, a
-            // slot.
-            bool pieceTabOnly = !pieceBorder && !pieceTab;
-            bool neighbourTabOnly = !neighbourBorder && !neighbourTab;
+            // True when the side is neither border nor tab, that is, a blank.
+            bool pieceIsBlank = !pieceBorder && !pieceTab;
+            bool neighbourIsBlank = !neighbourBorder && !neighbourTab;
 
             // Only connect if our tab meets a neighbour's side that
             // is neither border nor tab, or our side that is neither
             // border nor tab meets a neighbour's tab.
-            if ((pieceTab && neighbourTabOnly) ||
-                (pieceTabOnly && neighbourTab))
+            if ((pieceTab && neighbourIsBlank) ||
+                (pieceIsBlank && neighbourTab))
             {
                 // First, we add the piece to the group.
                 group.Add(neighbour);
