@@ -522,14 +522,14 @@ namespace JigsawGuru
                 return -1;
             // Slot column and row from the offset inside the tray. For example, with PieceSize 128
             // an offset of (150, 300) gives column 1, row 2.
-            int width = (int)((position.X - browserPosition.X) / SelectionWidth(0));
-            int height = (int)((position.Y - browserPosition.Y) / SelectionHeight(0));
+            int column = (int)((position.X - browserPosition.X) / SelectionWidth(0));
+            int row = (int)((position.Y - browserPosition.Y) / SelectionHeight(0));
             // Continuing that example, with thickness 2 and firstVisibleItem 4 the index is 4 +
             // 2*2 + 1 = 9. The result can point past the end of items when it hits an empty slot.
             if (IsVertical)
-                return firstVisibleItem + height * thickness + width;
+                return firstVisibleItem + row * thickness + column;
             else
-                return firstVisibleItem + width * thickness + height;
+                return firstVisibleItem + column * thickness + row;
         }
         /// <summary>
         /// Selects a pieces which can then be dragged and dropped
@@ -838,18 +838,18 @@ namespace JigsawGuru
                 items.Insert(index, pieceIndices);
                 return;                
             }
-            Pair<int, int> tmp = pieceIndices;
+            Pair<int, int> carried = pieceIndices;
             // For example, with thickness 2 and six items, inserting at 1 moves 1 to 3 and 3 to 5,
             // and the old 5 is appended at 6.
             while (index < items.Count)
             {
                 // move up the elements
-                Pair<int, int> tmp2 = items[index];
-                items[index] = tmp;
-                tmp = tmp2;
+                Pair<int, int> displaced = items[index];
+                items[index] = carried;
+                carried = displaced;
                 index += thickness;
             }
-            items.Insert(items.Count, tmp);                        
+            items.Insert(items.Count, carried);                        
         }
         public void EndDrag()
         {
@@ -1258,12 +1258,12 @@ namespace JigsawGuru
                     increment = -increment;
                 setTransform.Translation = increment;
                 int currentIndex = firstVisibleItem;
-                int current_i = 0;
+                int line = 0;
                 int current = 0;
                 while (current < nbVisibleItems)
                 {
 
-                    for (int dual = 0; dual < Thickness; ++dual)
+                    for (int sibling = 0; sibling < Thickness; ++sibling)
                     {
                         if (currentIndex >= 0 && currentIndex < items.Count)
                         {
@@ -1286,7 +1286,7 @@ namespace JigsawGuru
                             }
                             else
                             {
-                                selectionRect = SelectionRect(current_i, dual, 0);
+                                selectionRect = SelectionRect(line, sibling, 0);
 
                                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied,
                                     SamplerState.LinearClamp, DepthStencilState.None, RasterizerState.CullNone);
@@ -1305,7 +1305,7 @@ namespace JigsawGuru
                         {
                             // instead draw the empty slot background
 
-                            selectionRect = SelectionRect(current_i, dual, 0);
+                            selectionRect = SelectionRect(line, sibling, 0);
 
                             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied,
                                 SamplerState.LinearClamp, DepthStencilState.None, RasterizerState.CullNone);
@@ -1332,7 +1332,7 @@ namespace JigsawGuru
                         setTransform.Translation += increment;
                         setTransform.Translation += Vector3.UnitX * 2 * scalePiece;
                     }
-                    current_i++;
+                    line++;
                 }
                 // measure page information
                 int newPage = (firstVisibleItem - 1 + nbVisibleItems - 1) / nbVisibleItems + 1;
