@@ -180,8 +180,8 @@ namespace JigsawGuru
 			// The tip text spans icons 1 to 3. The centre of icon 2 splits it into a left zone for
 			// the previous tip and a right zone for the next tip. With icon 2 at X=300 and width
 			// 100, the split is at 350.
-			Rectangle pauseRect = ButtonHelper.IconRect (2);
-			int bounds = pauseRect.X + pauseRect.Width / 2;
+			Rectangle helpRect = ButtonHelper.IconRect (2);
+			int bounds = helpRect.X + helpRect.Width / 2;
 			prevTipRect = ButtonHelper.IconRect (1);
 			prevTipRect.Width = bounds - prevTipRect.X;
 			nextTipRect = ButtonHelper.IconRect (3);
@@ -433,10 +433,10 @@ namespace JigsawGuru
 
 		void DrawTip ()
 		{
-			Rectangle resumeRect = ButtonHelper.IconRect (1);
-			Rectangle saveRect = ButtonHelper.IconRect (2);
-			float firstY = resumeRect.Top;
-			float centerX = saveRect.X + saveRect.Width / 2;
+			Rectangle saveRect = ButtonHelper.IconRect (1);
+			Rectangle helpRect = ButtonHelper.IconRect (2);
+			float firstY = saveRect.Top;
+			float centerX = helpRect.X + helpRect.Width / 2;
 			float lineHeight = this.smallFont.MeasureString ("A").Y * deviceScale;
 
 			// Tips shorter than four lines are centred in a four-line block; two lines start one
