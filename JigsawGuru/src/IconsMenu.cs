@@ -296,15 +296,15 @@ namespace JigsawGuru
 
         private void DrawIcons()
         {
-            for (int x = 0; x < icons.Count; x++)
+            for (int i = 0; i < icons.Count; i++)
             {
-                if (IsIconVisible(x) && icons[x] != null && icons[x].Thumbnail != null)
+                if (IsIconVisible(i) && icons[i] != null && icons[i].Thumbnail != null)
                 {
-                    Rectangle rect = IconRect(x);
+                    Rectangle rect = IconRect(i);
                     // Shrinks each icon by one pixel on every side to leave a gap between icons.
                     rect.Inflate(-1, -1);
-                    spriteBatch.Draw(icons[x].Thumbnail, rect, currentIcon == x ? ButtonHelper.ActiveButtonColor :
-                        IsIconEnabled(x) ? Color.White : Color.Gray);
+                    spriteBatch.Draw(icons[i].Thumbnail, rect, currentIcon == i ? ButtonHelper.ActiveButtonColor :
+                        IsIconEnabled(i) ? Color.White : Color.Gray);
                 }
             }
         }
@@ -317,13 +317,13 @@ namespace JigsawGuru
         private int TappedIcon(Vector2 position)
         {
             // The first rectangle containing the point wins. -1 means no icon was hit.
-            int xx = (int)position.X;
-            int yy = (int)position.Y;
-            for (int x = 0; x < icons.Count; x++)
+            int x = (int)position.X;
+            int y = (int)position.Y;
+            for (int i = 0; i < icons.Count; i++)
             {
-                if (IconRect(x).Contains(xx, yy))
+                if (IconRect(i).Contains(x, y))
                 {
-                    return x;
+                    return i;
                 }
             }
             return -1;
