@@ -211,12 +211,12 @@ namespace JigsawGuru
 		                            TouchCollection touchState)
 		{
 			// A single backspace.
-			bool kb0 = false;
-			// Pad B does the same as Backspace. kb0 is not used after the call.
+			bool toggled = false;
+			// Pad B does the same as Backspace. toggled is not used after the call.
 			if (InputHelpers.NoRepeatToggle(kbState.IsKeyDown(Keys.Back) || 
 			                                padState.Buttons.B == ButtonState.Pressed, 
 			                                ref backspaceKeyPressed,
-			                                ref kb0))
+			                                ref toggled))
 			{
 				ClickIcon(0);
 			}
@@ -246,11 +246,11 @@ namespace JigsawGuru
 		private void DrawTip()
 		{
 			// The line height is the height of "A" times the text scale.
-			float y = smallFont.MeasureString("A").Y * deviceScale;
+			float lineHeight = smallFont.MeasureString("A").Y * deviceScale;
 			// The block starts three line heights above 90% of the screen height. With 20-pixel
 			// lines at 720 high, that is 648 - 60 = 588.
-			float xx = ((float)Renderer.Instance.DeviceHeight) * 0.9f;
-			xx -= 3 * y;
+			float y = ((float)Renderer.Instance.DeviceHeight) * 0.9f;
+			y -= 3 * lineHeight;
 			
 			foreach (string tipText in tipLines)
 			{
@@ -258,12 +258,12 @@ namespace JigsawGuru
 				var position = Vector2.Zero;
 				// Each line is centred on its own scaled width.
 				position.X = Renderer.Instance.DeviceWidth / 2 - size.X * 0.5f;
-				position.Y = xx;
+				position.Y = y;
 
 				spriteBatch.DrawString(smallFont, tipText, position, textColor, 0, 
 						Vector2.Zero, deviceScale, SpriteEffects.None, 0);
 
-				xx += y;
+				y += lineHeight;
 			}
 		}
 
