@@ -230,19 +230,19 @@ namespace JigsawGuru
 			
 			}
 			
-			string line7 = "No Help Used";
-			Vector2 size7 = titleFont.MeasureString(line7) * textScale;
+			string header = "No Help Used";
+			Vector2 headerSize = titleFont.MeasureString(header) * textScale;
 			// The headers sit directly above the first row, offset by the title font height.
-			pos.Y = Renderer.Instance.DeviceHeight * 0.9f - 3 * lineHeight - size7.Y;
-			pos.X = (Renderer.Instance.DeviceWidth / 2) - (size7.X * 1);
-			sprite.DrawString(titleFont, line7, pos, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
+			pos.Y = Renderer.Instance.DeviceHeight * 0.9f - 3 * lineHeight - headerSize.Y;
+			pos.X = (Renderer.Instance.DeviceWidth / 2) - (headerSize.X * 1);
+			sprite.DrawString(titleFont, header, pos, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
 			
 			
 			
-			line7 = "Some Help Used";
-			size7 = titleFont.MeasureString(line7) * textScale;
-			pos.X = Renderer.Instance.DeviceWidth * 0.9f - (size7.X * 1);
-			sprite.DrawString(titleFont, line7, pos, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
+			header = "Some Help Used";
+			headerSize = titleFont.MeasureString(header) * textScale;
+			pos.X = Renderer.Instance.DeviceWidth * 0.9f - (headerSize.X * 1);
+			sprite.DrawString(titleFont, header, pos, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
 			
 			
 			sprite.End();
