@@ -178,14 +178,14 @@ namespace JigsawGuru
         { 
             get 
             {
-                int borders = 0;
-                borders = TopIsBorder ? borders + 1 : borders;
-                borders = BottomIsBorder ? borders + 1 : borders;
-                borders = LeftIsBorder ? borders + 1 : borders;
-                borders = RightIsBorder ? borders + 1 : borders;
+                int borderCount = 0;
+                borderCount = TopIsBorder ? borderCount + 1 : borderCount;
+                borderCount = BottomIsBorder ? borderCount + 1 : borderCount;
+                borderCount = LeftIsBorder ? borderCount + 1 : borderCount;
+                borderCount = RightIsBorder ? borderCount + 1 : borderCount;
                 // A straight piece in a one-row or one-column puzzle has two opposite borders, and
                 // it is counted as a corner too.
-                return borders> 1;//at least two borders set
+                return borderCount> 1;//at least two borders set
             }
         }
 
