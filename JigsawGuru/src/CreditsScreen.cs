@@ -128,9 +128,9 @@ namespace JigsawGuru
 		public override void Update (float deltaTime, KeyboardState kbState, 
 							GamePadState padState, TouchCollection touchState)
 		{
-			bool backspaceKeyPressed = kbState.IsKeyDown (Keys.Back) || padState.Buttons.B == ButtonState.Pressed;
+			bool backPressed = kbState.IsKeyDown (Keys.Back) || padState.Buttons.B == ButtonState.Pressed;
 			bool repeated = false;
-			if (InputHelpers.NoRepeatToggle(backspaceKeyPressed, ref this.backspaceKeyPressed, ref repeated)) {
+			if (InputHelpers.NoRepeatToggle(backPressed, ref this.backspaceKeyPressed, ref repeated)) {
 				this.ClickIcon (0);
 			}
 
