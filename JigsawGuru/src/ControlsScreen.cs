@@ -249,7 +249,7 @@ namespace JigsawGuru
 			float lineHeight = smallFont.MeasureString("A").Y * deviceScale;
 			// The block starts three line heights above 90% of the screen height. With 20-pixel
 			// lines at 720 high, that is 648 - 60 = 588.
-			float y = ((float)Renderer.Instance.DeviceHeight) * 0.9f;
+			float y = Renderer.Instance.DeviceHeight * 0.9f;
 			y -= 3 * lineHeight;
 			
 			foreach (string tipText in tipLines)

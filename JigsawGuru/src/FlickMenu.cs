@@ -443,7 +443,7 @@ namespace JigsawGuru
             else
             {
                 // To crossdissolve, write the moveAmount from -1 to +1                
-                moveAmount += (float)moveDirection * deltaTime * 5;
+                moveAmount += moveDirection * deltaTime * 5;
                 // moveAmount grows by 5 per second, so a flick crosses +/-1 after about 0.2 s.
                 // Only then does currentPhoto change and the menu accept input again.
                 if (moveAmount < -1 || moveAmount > 1)
@@ -681,17 +681,17 @@ namespace JigsawGuru
                 if (indexOffset == +1) rightPhotoRect = spriteRect;
 
                 // Prepare the coordinates for the dual-texture - mask the texture with the photo
-                dualVtx[0].Position = (float)spriteRect.X * Vector3.UnitX +
-                        (float)(spriteRect.Y + spriteRect.Height) * Vector3.UnitY;
+                dualVtx[0].Position = spriteRect.X * Vector3.UnitX +
+                        (spriteRect.Y + spriteRect.Height) * Vector3.UnitY;
 
-                dualVtx[2].Position = (float)spriteRect.X * Vector3.UnitX +
-                        (float)spriteRect.Y * Vector3.UnitY;
+                dualVtx[2].Position = spriteRect.X * Vector3.UnitX +
+                        spriteRect.Y * Vector3.UnitY;
 
-                dualVtx[3].Position = (float)(spriteRect.X + spriteRect.Width) * Vector3.UnitX +
-                        (float)spriteRect.Y * Vector3.UnitY;
+                dualVtx[3].Position = (spriteRect.X + spriteRect.Width) * Vector3.UnitX +
+                        spriteRect.Y * Vector3.UnitY;
 
-                dualVtx[1].Position = (float)(spriteRect.X + spriteRect.Width) * Vector3.UnitX +
-                        (float)(spriteRect.Y + spriteRect.Height) * Vector3.UnitY;
+                dualVtx[1].Position = (spriteRect.X + spriteRect.Width) * Vector3.UnitX +
+                        (spriteRect.Y + spriteRect.Height) * Vector3.UnitY;
 
                 // Draw the photo using the dual-texture effect and the TextureMask provided be the client
                 dualFx.Parameters["WorldViewProj"].SetValue(projection);

@@ -240,8 +240,8 @@ namespace JigsawGuru
             firstVertex = vertices.Count;
             nbVertices = 0;
             Vector2 unit = Vector2.Zero;
-            unit.X = 1f / (float)nbColumns;
-            unit.Y = 1f / (float)nbRows;
+            unit.X = 1f / nbColumns;
+            unit.Y = 1f / nbRows;
             Vector2 gridPos = Vector2.Zero;
             // Adding 0.5 moves to the cell centre. uvs offsets of ±0.5 then reach the cell edges,
             // and offsets of ±1 reach the tab tip in the neighbouring cell.

@@ -67,11 +67,11 @@ namespace JigsawGuru
         private void FindCell(Vector3 position, out int gridRow, out int gridCol)
         {
             // Make sure we're inside the grid!
-            gridCol = (int)(position.X + ((float)boardColumns * 0.5f) + boardColumns);
+            gridCol = (int)(position.X + (boardColumns * 0.5f) + boardColumns);
             // World space has its origin at the board centre with y pointing up, so the row comes
             // from -Y. With 4 board columns, x = -2 gives column 4, the first column of the middle
             // third. The cast truncates toward zero.
-            gridRow = (int)(-position.Y + ((float)boardRows * 0.5f) + boardRows);
+            gridRow = (int)(-position.Y + (boardRows * 0.5f) + boardRows);
 
             // Clamp colum.
             gridCol = Math.Max(0, gridCol);
@@ -90,8 +90,8 @@ namespace JigsawGuru
             Vector2 v;
             // This is the inverse of FindCell, giving the cell's centre. With 4 board columns,
             // column 4 gives 0.5 - 2 - 4 + 4 = -1.5, the middle of x in [-2, -1].
-            v.X = 0.5f - ((float)boardColumns * 0.5f) - boardColumns + gridCol;
-            v.Y = -(0.5f - ((float)boardRows * 0.5f) - boardRows + gridRow);
+            v.X = 0.5f - (boardColumns * 0.5f) - boardColumns + gridCol;
+            v.Y = -(0.5f - (boardRows * 0.5f) - boardRows + gridRow);
             return v;
         }
 
