@@ -572,8 +572,7 @@ namespace JigsawGuru
             attribute = xmlNode.Attribute("selected");
             // A missing attribute selects photo 0. A value that is not an integer makes int.Parse
             // throw.
-            int value = (attribute == null) ? 0 : int.Parse(attribute.Value);
-            currentPhoto = value;
+            currentPhoto = (attribute == null) ? 0 : int.Parse(attribute.Value);
         }
 
         /// <summary>

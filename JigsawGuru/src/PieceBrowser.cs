@@ -562,9 +562,7 @@ namespace JigsawGuru
 
             // Uses the extended rectangle, so a touch in the margin between the screen edge and
             // the tray also counts.
-            Rectangle extRect = ExtendedBrowserRect();
-            bool wasInside = extRect.Contains((int)position.X, (int)position.Y);
-            touchedToFlick = wasInside;
+            touchedToFlick = ExtendedBrowserRect().Contains((int)position.X, (int)position.Y);
             return touchedToFlick;
         }
         /// <summary>
