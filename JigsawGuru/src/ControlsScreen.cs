@@ -202,9 +202,9 @@ namespace JigsawGuru
 		/// Updates this screen.
 		/// </summary>
 		/// <param name="deltaTime">Delta time.</param>
-		/// <param name="KeyboardState">Keyboard state.</param>
-		/// <param name="GamePadState">Game pad state.</param>
-		/// <param name="TouchCollection">Touch collection.</param>
+		/// <param name="kbState">Keyboard state.</param>
+		/// <param name="padState">Game pad state.</param>
+		/// <param name="touchState">Touch collection.</param>
 		public override void Update(float deltaTime, 
 		                            KeyboardState kbState, 
 		                            GamePadState padState,
