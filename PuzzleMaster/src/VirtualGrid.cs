@@ -214,37 +214,37 @@ namespace PuzzleMaster
 		{
 			if(cell != null)
 			{
-				Piece.BorderFlags cellBorderFlag, oppositeBorderFlag, pieceTabFlag;
+				Piece.BorderFlags pieceTabFlag, oppositeBorderFlag, oppositeTabFlag;
 				switch(pieceBorderFlag)
 				{
 					case Piece.BorderFlags.TopBorder:
-						cellBorderFlag = Piece.BorderFlags.TopTab;
+						pieceTabFlag = Piece.BorderFlags.TopTab;
 						oppositeBorderFlag = Piece.BorderFlags.BottomBorder;
-						pieceTabFlag = Piece.BorderFlags.BottomTab;
+						oppositeTabFlag = Piece.BorderFlags.BottomTab;
 						break;
 					case Piece.BorderFlags.BottomBorder:
-						cellBorderFlag = Piece.BorderFlags.BottomTab;
+						pieceTabFlag = Piece.BorderFlags.BottomTab;
 						oppositeBorderFlag = Piece.BorderFlags.TopBorder;
-						pieceTabFlag = Piece.BorderFlags.TopTab;
+						oppositeTabFlag = Piece.BorderFlags.TopTab;
 						break;
 					case Piece.BorderFlags.LeftBorder:
-						cellBorderFlag = Piece.BorderFlags.LeftTab;
+						pieceTabFlag = Piece.BorderFlags.LeftTab;
 						oppositeBorderFlag = Piece.BorderFlags.RightBorder;
-						pieceTabFlag = Piece.BorderFlags.RightTab;
+						oppositeTabFlag = Piece.BorderFlags.RightTab;
 						break;
 					case Piece.BorderFlags.RightBorder:
-						cellBorderFlag = Piece.BorderFlags.RightTab;
+						pieceTabFlag = Piece.BorderFlags.RightTab;
 						oppositeBorderFlag = Piece.BorderFlags.LeftBorder;
-						pieceTabFlag = Piece.BorderFlags.LeftTab;
+						oppositeTabFlag = Piece.BorderFlags.LeftTab;
 						break;
 					default:
 						return false;
 				}
 			
 				bool cellHasBorder = cell.RotatedSideIsFlagged(oppositeBorderFlag);
-				bool cellHasTab = cell.RotatedSideIsFlagged(pieceTabFlag);
+				bool cellHasTab = cell.RotatedSideIsFlagged(oppositeTabFlag);
 				bool pieceHasBorder = piece.RotatedSideIsFlagged(pieceBorderFlag);
-				bool pieceHasTab = piece.RotatedSideIsFlagged(cellBorderFlag);
+				bool pieceHasTab = piece.RotatedSideIsFlagged(pieceTabFlag);
 				
 				// A side is refused when it meets a tab, or a border meets a tab; tab against tab
 				// is also refused. Two borders, or two flat sides, are allowed.
