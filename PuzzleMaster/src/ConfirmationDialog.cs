@@ -467,13 +467,13 @@ namespace PuzzleMaster
         Rectangle ThumbnailRect(float scale, bool horizontal)
         {
             Rectangle r = Rectangle.Empty;
-            const int mult4 = 4, div4 = 3;
+            const int longSide = 4, shortSide = 3;
             if (horizontal)
             {
                 r.Height = (int)(Renderer.Instance.DeviceHeight * 0.4f * scale);
                 // This gives a 4:3 landscape box. At a device height of 480, the height is 192 and
                 // the width is 256.
-                r.Width = r.Height * mult4 / div4;
+                r.Width = r.Height * longSide / shortSide;
                 // The right edge sits at 40% of the width, so the thumbnail lies left of the
                 // centre.
                 r.X = (int)(Renderer.Instance.DeviceWidth * 0.4f - r.Width / 1);
@@ -485,7 +485,7 @@ namespace PuzzleMaster
                 // The portrait box uses the same short side (40% of the height) as its width, and
                 // is 4/3 as tall.
                 r.Width = (int)(Renderer.Instance.DeviceHeight * 0.4f * scale);
-                r.Height = r.Width * mult4 / div4;
+                r.Height = r.Width * longSide / shortSide;
                 r.X = (int)(Renderer.Instance.DeviceWidth * 0.4f - r.Width / 1);
                 r.Y = (int)(Renderer.Instance.DeviceHeight * 0.5f - r.Height / 2);
             }
