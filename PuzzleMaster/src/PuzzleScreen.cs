@@ -1057,20 +1057,20 @@ namespace PuzzleMaster
                 /// Calculate time text placement
                 float timeSize = 1f;
                 float timeScale = Renderer.Instance.DeviceWidth / 800.0f;
-                Vector2 timeStringWidth = timeFont.MeasureString(finalTime);
+                Vector2 timeStringSize = timeFont.MeasureString(finalTime);
                 successRect.X = 0; successRect.Y = 0;
                 successRect.Width = Renderer.Instance.DeviceWidth;
                 // The band height is twice the scaled text height. successRect is reused below for
                 // the banner and the border overlay.
-                successRect.Height = (int)(timeStringWidth.Y * timeScale * timeSize) * 2;
+                successRect.Height = (int)(timeStringSize.Y * timeScale * timeSize) * 2;
                 /// Draw
                 Vector2 timePos = Vector2.Zero;
                 timePos.X = Renderer.Instance.DeviceWidth * 0.5f -
-                    timeStringWidth.X * timeSize * timeScale * 0.5f;
+                    timeStringSize.X * timeSize * timeScale * 0.5f;
                 timePos.Y = Renderer.Instance.DeviceHeight * 0.07f;
                 /// Shift to the left if new pb and horz. photo
                 if (personalBest && horizontalPhoto) timePos.X = Renderer.Instance.DeviceWidth * 0.5f -
-                    timeStringWidth.X * timeSize * timeScale;
+                    timeStringSize.X * timeSize * timeScale;
                 spriteBatch.DrawString(timeFont, finalTime, timePos,
                     textColor, 0, Vector2.Zero, timeScale * timeSize, SpriteEffects.None, 0);
 
@@ -1080,8 +1080,8 @@ namespace PuzzleMaster
                 {
                     /// Personal best shifted to right
                     string pbText = "Personal Best  ";
-                    timeStringWidth = timeFont.MeasureString(pbText);
-                    timePos.X = Renderer.Instance.DeviceWidth * 0.95f - timeStringWidth.X * timeScale * timeSize;
+                    timeStringSize = timeFont.MeasureString(pbText);
+                    timePos.X = Renderer.Instance.DeviceWidth * 0.95f - timeStringSize.X * timeScale * timeSize;
                     spriteBatch.DrawString(timeFont, pbText, timePos,
                         newPbColor, 0, Vector2.Zero, timeScale * timeSize, SpriteEffects.None, 0);
                 }
