@@ -607,7 +607,7 @@ namespace PuzzleMaster
                 if (InputHelpers.NoRepeatToggle(left, ref leftCtrlPressed, ref toggle))
                 {
                     /// equivalent to JUST a double tap
-                    Vector2 position = (int)leftBrowser.Side == 0 ? Vector2.Zero :
+                    Vector2 position = leftBrowser.Side == PieceBrowser.DrawSide.Left ? Vector2.Zero :
                         Vector2.UnitX * (Renderer.Instance.DeviceWidth - 1);
                     leftBrowser.TouchToFlick(position);
                     leftBrowser.TouchToOpen(position);
@@ -618,7 +618,7 @@ namespace PuzzleMaster
                 if (InputHelpers.NoRepeatToggle(right, ref rightCtrlPressed, ref toggle))
                 {
                     /// equivalent to JUST a double tap
-                    Vector2 position = (int)leftBrowser.Side == 0 ? Vector2.Zero :
+                    Vector2 position = leftBrowser.Side == PieceBrowser.DrawSide.Left ? Vector2.Zero :
                         Vector2.UnitX * (Renderer.Instance.DeviceWidth - 1);
                     leftBrowser.TouchToFlick(position);
                     leftBrowser.TouchToOpen(position);
@@ -643,7 +643,7 @@ namespace PuzzleMaster
                 if (InputHelpers.NoRepeatToggle(up, ref upKeyPressed, ref toggle))
                 {
                     /// equivalent to open that is immediately closed and reopened
-                    Vector2 position = (int)leftBrowser.Side == 0 ? Vector2.Zero :
+                    Vector2 position = leftBrowser.Side == PieceBrowser.DrawSide.Left ? Vector2.Zero :
                         Vector2.UnitX * (Renderer.Instance.DeviceWidth - 1);
                     leftBrowser.TouchToFlick(position);
                     leftBrowser.TouchToOpen(position);
@@ -654,7 +654,7 @@ namespace PuzzleMaster
                     ref downKeyPressed, ref toggle))
                 {
                     /// equivalent to open that is immediately closed and reopened
-                    Vector2 position = (int)leftBrowser.Side == 0 ? Vector2.Zero :
+                    Vector2 position = leftBrowser.Side == PieceBrowser.DrawSide.Left ? Vector2.Zero :
                         Vector2.UnitX * (Renderer.Instance.DeviceWidth - 1);
                     leftBrowser.TouchToFlick(position);
                     leftBrowser.TouchToOpen(position);
@@ -1124,7 +1124,7 @@ namespace PuzzleMaster
             {
                 showCheckerRect.Y = centerBoardRect.Y = scrollBoardRect.Y =
                     showMenuRect.Y;
-                if ((int)leftBrowser.Side == 0)
+                if (leftBrowser.Side == PieceBrowser.DrawSide.Left)
                 {
                     showCheckerRect.X = iconSize * 5;
                     centerBoardRect.X = iconSize * 6;
@@ -1141,7 +1141,7 @@ namespace PuzzleMaster
             }
             else
             {
-                showMenuRect.X = (int)leftBrowser.Side == 0 ? iconSize * 9 : 0;
+                showMenuRect.X = leftBrowser.Side == PieceBrowser.DrawSide.Left ? iconSize * 9 : 0;
                 showCheckerRect.X = centerBoardRect.X = scrollBoardRect.X = showMenuRect.X;
                 showCheckerRect.Y = 0;
                 centerBoardRect.Y = iconSize;
@@ -1256,7 +1256,7 @@ namespace PuzzleMaster
                 cameraPosition.Z = initialPosition.Z;
                 /// Push the board to the side so the panel doesn't obstruct the view
                 //
-                if ((int)leftBrowser.Side == 0)
+                if (leftBrowser.Side == PieceBrowser.DrawSide.Left)
                     initialPosition = -initialPosition;
                 else
                 {
