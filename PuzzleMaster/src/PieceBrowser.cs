@@ -1120,7 +1120,7 @@ namespace PuzzleMaster
                                 // It is browserRect.Y, not 0, so that the height stays consistent
                                 // if the browser is offset.
                                 browserRect.Height = Renderer.Instance.DeviceHeight - browserRect.Y;
-                                browserRatio = (float)browserRect.Height / (float)Size;
+                                browserRatio = (float)browserRect.Height / Size;
                                 // The projection treats each piece cell as 2 * scalePiece units
                                 // wide, with the first piece centred at the origin. The x range
                                 // spans Thickness cells and the y range spans browserRatio cells
@@ -1132,7 +1132,7 @@ namespace PuzzleMaster
                         {
                                 browserRect.Width = Renderer.Instance.DeviceWidth - browserRect.X;
                                 browserRect.Height = Size * Thickness;
-                                browserRatio = (float)browserRect.Width / (float)Size;
+                                browserRatio = (float)browserRect.Width / Size;
                                 // This is the horizontal counterpart: x spans browserRatio cells
                                 // to the right, and y spans Thickness cells downward.
                                 projection = Matrix.CreateOrthographicOffCenter(-1.0f * scalePiece, (-1.0f + 1.0f * browserRatio * 2.0f) * scalePiece, (-2 * Thickness + 1) * scalePiece, 1.0f * scalePiece, 0, 1);

@@ -1096,7 +1096,7 @@ namespace PuzzleMaster
                 successRect.Height = successRect.Width * completedText.Height / completedText.Width;
                 spriteBatch.Draw(completedText, successRect, Color.White);
 
-                iconsColor.A = (byte)(255);
+                iconsColor.A = 255;
                 spriteBatch.Draw(mainMenu, mainMenuRect, iconsColor);
 
                 /// At the end, fade away the checker pattern based on a timer
@@ -1748,7 +1748,7 @@ namespace PuzzleMaster
             IEnumerator<XElement> puzzle = file.Elements("puzzle").GetEnumerator();
             if (puzzle.MoveNext())
             {
-                XElement puzzleNode = (XElement)puzzle.Current;
+                XElement puzzleNode = puzzle.Current;
                 if (puzzleNode.HasElements)
                 {
                     foreach (var child in puzzleNode.Elements())
