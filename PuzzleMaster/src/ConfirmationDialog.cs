@@ -440,8 +440,7 @@ namespace PuzzleMaster
                     // A square image counts as horizontal.
                     horizontal = texture.Width >= texture.Height;
                     float scale = 1.0f;
-                    Rectangle r = this.ThumbnailRect(scale, horizontal);
-                    spriteRect = r;
+                    spriteRect = this.ThumbnailRect(scale, horizontal);
                     // Strip order is (X,Y), (X+W,Y), (X,Y+H), (X+W,Y+H). With Y pointing up,
                     // texture row v=0 lands at the top of the quad, so the image shows upright.
                     dualVtx[2].Position = spriteRect.X * Vector3.UnitX + (spriteRect.Y + spriteRect.Height) * Vector3.UnitY;

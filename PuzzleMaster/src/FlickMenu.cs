@@ -426,8 +426,7 @@ namespace PuzzleMaster
 			XAttribute attrSelected = xmlNode.Attribute("selected");
 			// A missing attribute selects the first photo; an out-of-range value is corrected in
 			// Update.
-			int selected = attrSelected != null ? int.Parse(attrSelected.Value) : 0;
-			currentPhoto = selected;
+			currentPhoto = attrSelected != null ? int.Parse(attrSelected.Value) : 0;
 		}
 
 		#endregion

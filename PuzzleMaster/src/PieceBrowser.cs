@@ -456,8 +456,7 @@ namespace PuzzleMaster
                 {
                         // margin is a fraction of Size taken from each side. A margin of 0.05 with
                         // Size 160 gives 144 pixels.
-                        int width = (int)(Size * (1.0f - margin * 2.0f));
-                        return width;
+                        return (int)(Size * (1.0f - margin * 2.0f));
                 }
 
                 /// <summary>
@@ -465,8 +464,7 @@ namespace PuzzleMaster
                 /// </summary>
                 private int SelectionHeight(float margin)
                 {
-                        int height = (int)(Size * (1.0f - margin * 2.0f));
-                        return height;
+                        return (int)(Size * (1.0f - margin * 2.0f));
                 }
 
                 /// <summary>
@@ -853,8 +851,7 @@ namespace PuzzleMaster
                                 {
                                         Pair<int, int> pair = items[selectedItem];
                                         Piece piece = board.GetPiece(pair.First, pair.Second);
-                                        bool isDropped = board.Drop(piece);
-                                        if (isDropped)
+                                        if (board.Drop(piece))
                                         {
                                                 // The piece is removed from the browser only if the
                                                 // board accepted it. Otherwise the error sound plays

@@ -81,8 +81,7 @@ namespace PuzzleMaster
         {
             Rectangle rect = SliderStripRect();
             // Touches left or right of the strip are clamped to 0 or 1.
-            float test = (point.X - rect.X) / rect.Width;
-            value = MathHelper.Clamp(test, 0f, 1f);
+            value = MathHelper.Clamp((point.X - rect.X) / rect.Width, 0f, 1f);
 
             return value;
         }
