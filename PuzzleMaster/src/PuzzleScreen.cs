@@ -614,7 +614,7 @@ namespace PuzzleMaster
                     leftBrowser.Flick(-1000f * Vector2.UnitX);
                 }
                 bool right = kbState.IsKeyDown(Keys.RightControl) ||
-                    padState.Buttons.RightShoulder == ButtonState.Pressed; ;
+                    padState.Buttons.RightShoulder == ButtonState.Pressed;
                 if (InputHelpers.NoRepeatToggle(right, ref rightCtrlPressed, ref toggle))
                 {
                     /// equivalent to JUST a double tap
@@ -724,7 +724,7 @@ namespace PuzzleMaster
 
                     if (mouseState.LeftButton == ButtonState.Pressed && mousePosition != oldMousePosition)
                     {
-                        FreeDrag(mousePosition); ;
+                        FreeDrag(mousePosition);
                     }
                     // A release over the menu icon opens the menu only when no drag was in
                     // progress, so ending a drag on the icon does not open it.
