@@ -475,7 +475,7 @@ namespace PuzzleMaster
                 r.Width = r.Height * longSide / shortSide;
                 // The right edge sits at 40% of the width, so the thumbnail lies left of the
                 // centre.
-                r.X = (int)(Renderer.Instance.DeviceWidth * 0.4f - r.Width / 1);
+                r.X = (int)(Renderer.Instance.DeviceWidth * 0.4f - r.Width);
                 // Centred vertically on the screen.
                 r.Y = (int)(Renderer.Instance.DeviceHeight * 0.5f - r.Height / 2);
             }
@@ -485,7 +485,7 @@ namespace PuzzleMaster
                 // is 4/3 as tall.
                 r.Width = (int)(Renderer.Instance.DeviceHeight * 0.4f * scale);
                 r.Height = r.Width * longSide / shortSide;
-                r.X = (int)(Renderer.Instance.DeviceWidth * 0.4f - r.Width / 1);
+                r.X = (int)(Renderer.Instance.DeviceWidth * 0.4f - r.Width);
                 r.Y = (int)(Renderer.Instance.DeviceHeight * 0.5f - r.Height / 2);
             }
             return r;
