@@ -331,7 +331,7 @@ namespace PuzzleMaster
         /// <param name="index">the menu item selected</param>
         private void ClickIcon(int index)
         {
-            // Any other index leaves the result as NotSelected and the gestures unchanged.
+            // Any other index leaves the result as Unknown and the gestures unchanged.
             switch (index)
             {
                 case 0:
@@ -546,7 +546,7 @@ namespace PuzzleMaster
         /// </summary>
         public ConfirmationResult Result
         {
-            // This stays NotSelected after Reset until a button is chosen.
+            // This stays Unknown after Reset until a button is chosen.
             get { return result; }
         }
 
