@@ -1053,7 +1053,6 @@ namespace PuzzleMaster
                     SamplerState.LinearClamp, DepthStencilState.None,
                     RasterizerState.CullNone);
 
-                /// PART 2
                 /// Calculate time text placement
                 float timeSize = 1f;
                 float timeScale = Renderer.Instance.DeviceWidth / 800.0f;
@@ -1087,7 +1086,6 @@ namespace PuzzleMaster
                 }
                 #endregion
 
-                /// PART 1
                 successRect.X = (int)(Renderer.Instance.DeviceWidth * 0.05f);
                 successRect.Y = (int)(Renderer.Instance.DeviceHeight * 0.4f);
                 successRect.Width = (int)(Renderer.Instance.DeviceWidth * 0.90f);
