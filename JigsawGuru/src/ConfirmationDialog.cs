@@ -384,7 +384,7 @@ namespace JigsawGuru
                     case TextPosition.Middle:
                         // This centres the block around half the height. For 3 lines, i = 0 gives
                         // (0 - 1 - 1), which is two line heights above the centre.
-                        stringPosition.Y = Renderer.Instance.DeviceHeight * 0.5f + (i - 1 - (text.Length / 2)) * lineDimensions.Y; ;
+                        stringPosition.Y = Renderer.Instance.DeviceHeight * 0.5f + (i - 1 - (text.Length / 2)) * lineDimensions.Y;
                         break;   
 
                     case TextPosition.Bottom:
@@ -455,7 +455,7 @@ namespace JigsawGuru
                 // The right edge of the photo sits at 40% of the screen width, leaving the right
                 // side for the description.
                 rect.X = (int)(Renderer.Instance.DeviceWidth *
-                    0.4f - (rect.Width / 1));
+                    0.4f - rect.Width);
                 rect.Y = (int)(Renderer.Instance.DeviceHeight *
                     0.5f - (rect.Height / 2));
             }
@@ -469,7 +469,7 @@ namespace JigsawGuru
                 rect.Height = rect.Width * 4 / 3;
 
                 rect.X = (int)(Renderer.Instance.DeviceWidth *
-                    0.4f - (rect.Width / 1));
+                    0.4f - rect.Width);
                 rect.Y = (int)(Renderer.Instance.DeviceHeight *
                     0.5f - (rect.Height / 2));
             }

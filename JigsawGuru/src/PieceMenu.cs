@@ -139,7 +139,7 @@ namespace JigsawGuru
         {
             get 
             {
-                return this.textureMask; ;
+                return this.textureMask;
             }
         }
 

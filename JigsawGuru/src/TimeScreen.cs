@@ -207,7 +207,7 @@ namespace JigsawGuru
 				{
 					Vector2 size = descFont.MeasureString(left) * textScale;
 					// The left column is right-aligned against the screen centre.
-					pos.X = (Renderer.Instance.DeviceWidth / 2) - (size.X * 1);
+					pos.X = (Renderer.Instance.DeviceWidth / 2) - size.X;
 					sprite.DrawString(descFont, left, pos, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
 				}
 				
@@ -218,7 +218,7 @@ namespace JigsawGuru
 					if (right != null)
 					{	
 						Vector2 size = descFont.MeasureString(right) * textScale;
-						pos.X = Renderer.Instance.DeviceWidth * 0.9f - (size.X * 1);
+						pos.X = Renderer.Instance.DeviceWidth * 0.9f - size.X;
 						sprite.DrawString(descFont, right, pos, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
 					}
 					
@@ -234,14 +234,14 @@ namespace JigsawGuru
 			Vector2 headerSize = titleFont.MeasureString(header) * textScale;
 			// The headers sit directly above the first row, offset by the title font height.
 			pos.Y = Renderer.Instance.DeviceHeight * 0.9f - 3 * lineHeight - headerSize.Y;
-			pos.X = (Renderer.Instance.DeviceWidth / 2) - (headerSize.X * 1);
+			pos.X = (Renderer.Instance.DeviceWidth / 2) - headerSize.X;
 			sprite.DrawString(titleFont, header, pos, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
 			
 			
 			
 			header = "Some Help Used";
 			headerSize = titleFont.MeasureString(header) * textScale;
-			pos.X = Renderer.Instance.DeviceWidth * 0.9f - (headerSize.X * 1);
+			pos.X = Renderer.Instance.DeviceWidth * 0.9f - headerSize.X;
 			sprite.DrawString(titleFont, header, pos, TextColor, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);
 			
 			
